@@ -1,0 +1,7 @@
+namespace Melrivex.Common
+{
+    public static class Features
+    {
+        public static bool Assets => true;
+    }
+}

@@ -1,0 +1,22 @@
+using System.ComponentModel;
+
+namespace Melrivex.Common
+{
+    /// <summary>
+    /// Error is zero, so an unset line type reads as an error. Blank takes the next value, four
+    /// plus one.
+    /// </summary>
+    public enum LineType
+    {
+        Error = 0,
+        [Description("Account")]
+        Line = 1,
+        [Description("Header")]
+        COA = 2,
+        [Description("Total")]
+        Total = 3,
+        [Description("Note Header")]
+        NoteHeader = 4,
+        Blank
+    }
+}
