@@ -47,6 +47,12 @@ namespace Melrivex.Common
         /// Other
         /// </summary>
         [Description("Other")]
-        AllToOther = 0x3e8
+        AllToOther = 0x3e8,
+
+        /// <summary>
+        /// Not yet known (same as None)
+        /// </summary>
+        [Description("")]
+        Unknown = None
     }
 }

@@ -6,6 +6,7 @@ namespace Melrivex.Common
         /// 0 is the default value for an unset contact.
         /// </summary>
         Unspecified = 0,
-        Responsible = 1
+        Responsible = 1,
+        Person = Responsible
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
-using Melrivex.Core;
-using Melrivex.Data;
 using Serilog;
 
 namespace Melrivex.Common

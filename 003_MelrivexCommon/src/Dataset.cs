@@ -10,7 +10,7 @@ namespace Melrivex.Common
     /// strings and converted on demand for display and comparison.
     /// </summary>
     [Table("DataSets")]
-    public class DataSet : EditableTableBase<DataSet>
+    public class DataSet : EditableTableBase<DataSet>, ITableBase
 	{
 		private string _Name;
 		public int Id { get; set; }

@@ -20,5 +20,14 @@ namespace Melrivex.Common
         Manual = 0x10,
         [Description("Capital Works Deductions")]
         CapitalWorksDeductions = 0x20,
+        [Description("Immediate Write Off")]
+        WrittenOffImmediately = ImmediateWriteOff,
+        [Description("Immediate Write Off")]
+        PrimeCostImmediateWrite = ImmediateWriteOff,
+        [Description("Immediate Write Off")]
+        Immediate = ImmediateWriteOff,
+        DiminishingPool = Pool,
+        [Description("Capital Works Deductions")]
+        Div43 = CapitalWorksDeductions,
     }
 }

@@ -15,5 +15,13 @@ namespace Melrivex.Common
         LowValuePool = 2,
         [Description("Software Development Pool")]
         SoftwareDevelopmentPool = 4,
+        [Description("")]
+        NoPool = None,
+        [Description("")]
+        NotAssigned = None,
+        [Description("")]
+        NotSelected = None,
+        [Description("General Pool")]
+        Yes = GeneralPool,
     }
 }

@@ -20,5 +20,28 @@ namespace Melrivex.Common
         PoolingAccounting = 16,
         [Description("Tax Return Report")]
         TaxReturn = 32,
+        Private = 64,
+        [Description("Full Summary")]
+        All = FullSummary,
+        CostSummary = Taxation,
+        CompleteSummary = Accounting,
+        [Description("Pooling - Taxation")]
+        DefinedPools = PoolingTaxation,
+        [Description("Pooling - Accounting")]
+        IndividualPools = PoolingAccounting,
+        [Description("Pooling - Taxation")]
+        LowValuePools = PoolingTaxation,
+        [Description("Pooling - Accounting")]
+        HighValueAssets = PoolingAccounting,
+        [Description("Pooling - Taxation")]
+        PrivateTaxation = PoolingTaxation,
+        [Description("Pooling - Accounting")]
+        AccountRightPoolStatement = PoolingAccounting,
+        [Description("Pooling - Taxation")]
+        LowValuePoolStatement = PoolingTaxation,
+        [Description("Tax Return Report")]
+        TaxationDetail = TaxReturn,
+        [Description("Tax Return Report")]
+        DepreciationCostLimitStatement = TaxReturn,
     }
 }

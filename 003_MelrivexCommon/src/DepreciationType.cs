@@ -7,5 +7,9 @@ namespace Melrivex.Common
     {
         Taxation = 0,
         Accounting = 1,
+        // Decline in value is the tax term (no residual value), so it names the Taxation type.
+        DeclineInValue = Taxation,
+        Private = Taxation,
+        LowValuePool = Accounting,
     }
 }

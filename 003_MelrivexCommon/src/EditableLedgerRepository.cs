@@ -4,7 +4,7 @@ using static Dapper.SqlMapper;
 using System.Data.SQLite;
 using System;
 using System.Data;
-using Melrivex.Common.Cloud.Licensing;
+using static Melrivex.Common.Cloud.Licensing;
 
 namespace Melrivex.Common
 {

@@ -7,7 +7,7 @@ namespace Melrivex.Common
     /// owners in singular and plural.
     /// </summary>
     [Table("EntityTypes")]
-    public class EntityType : TableBase
+    public class EntityType : TableBase, ITableBase
     {
         public int Id { get; set; }
 

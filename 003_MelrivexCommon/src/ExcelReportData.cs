@@ -114,7 +114,7 @@ namespace Melrivex.Common
 					TradingAccount ta = new TradingAccount(report: this, division: division);
 					try
 					{
-						ta.RawDataMain = reportLinesRepository.ReadAll(this, adjustBalances: true, tradingAccount: ta, keepCon: keepCon).ToList();
+						ta.RawDataMain = reportLinesRepository.ReadAll(this, tradingAccountFilter: ta, keepCon: keepCon).ToList();
 						ta.RawDataMain.ForEach(l => { l.ReportData = ta; });
 						ta.RawData = ta.RawDataMain;
 					}
@@ -138,12 +138,12 @@ namespace Melrivex.Common
 			// Each line is paired with its layout record by COAId. A line with no record, or with
 			// more than one, gets a fresh default LayoutRecord, so any settings changed on it
 			// below are thrown away.
-			List<au<ReportLine, LayoutRecord>> layout = reportLines
+			var layout = reportLines
 				.GroupJoin(
 					LayoutRecords,
 					l => l.COAId,
 					r => (int?)r.COAId,
-					(l, r) => new au<ReportLine, LayoutRecord>(l, r.Count() == 1 ? r.ElementAt(0) : new LayoutRecord())
+					(l, r) => new { ReportLine = l, LayoutRecord = r.Count() == 1 ? r.ElementAt(0) : new LayoutRecord() }
 				)
 				.Where(l => l.ReportLine.AccountAttributes.location == location).ToList();
 			// Top-level lines, and every line when the default layout is forced, are always
@@ -231,7 +231,7 @@ namespace Melrivex.Common
 				builder.AppendLine("Get retained earnings terminology");
 				// The retained-earnings name for this entity type is looked up. If none is found,
 				// "Retained Earnings" is used.
-				COAName retainedEarningsTermCOAName = new COANamesRepository().Find(new al<int>(33000), false).FirstOrDefault(cn => cn.EntityTypeId == EntityType.Id);
+				COAName retainedEarningsTermCOAName = new COANamesRepository().Find(new { COAId = 33000 }, false).FirstOrDefault(cn => cn.EntityTypeId == EntityType.Id);
 				string retainedEarningsTerm = retainedEarningsTermCOAName == null ? "Retained Earnings" : retainedEarningsTermCOAName.AccountName;
 
 				ReportLine blank = CreateBlank(Location.BalanceSheet);
@@ -342,7 +342,7 @@ namespace Melrivex.Common
 			{
 				// The error is reported together with the step log. The partial, unparsed
 				// statement is then returned rather than thrown.
-				Central.ReportError(new Exception(ex.Message + Environment.NewLine + builder, ex), "Appropriation Statement");
+				Central.ReportError(new Exception(ex.Message + Environment.NewLine + builder, ex), new[] { "Appropriation Statement" });
 				return appropriationStatement;
 			}
 

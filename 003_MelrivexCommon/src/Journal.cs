@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Dapper;
-using Melrivex.Common.Extensions;
+using static Melrivex.Common.Extensions;
 
 namespace Melrivex.Common
 {
@@ -413,7 +413,7 @@ namespace Melrivex.Common
         public int CreateJournalId()
         {
             // One past the highest ExportedId stored in the table.
-            return this.Database.ExecuteScalar("SELECT MAX(ExportedId) FROM Journal") + 1;
+            return Database.ExecuteScalar("SELECT MAX(ExportedId) FROM Journal") + 1;
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace Melrivex.Common
         {
             if(dataset != null && dataset.Id  != 0)
             {
-                this.Database.ExecuteQuery("DELETE FROM Journal WHERE DataSetsId = " + dataset.Id, keepCon);
+                Database.ExecuteQuery("DELETE FROM Journal WHERE DataSetsId = " + dataset.Id, keepCon);
             }
         }
 

@@ -17,6 +17,12 @@ namespace Melrivex.Common
         Total = 3,
         [Description("Note Header")]
         NoteHeader = 4,
-        Blank
+        Blank,
+        [Description("Header")]
+        Header = COA,
+        [Description("Header")]
+        RegularHeader = COA,
+        [Description("Account")]
+        A = Line
     }
 }

@@ -4,6 +4,7 @@ using MYOB.AccountRight.SDK.Contracts.Version2;
 using MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger;
 using MYOB.AccountRight.SDK.Services;
 using MYOB.AccountRight.SDK.Services.GeneralLedger;
+using GLClassification = MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger.Classification;
 using Melrivex.Common.OAuth;
 using Serilog;
 using System;
@@ -318,18 +319,18 @@ namespace Melrivex.Common
             }
         }
 
-        private Classification ConvertToMYOBClassification(string classification)
+        private GLClassification ConvertToMYOBClassification(string classification)
         {
             switch (classification)
             {
-                case "A": return Classification.Asset;
-                case "L": return Classification.Liability;
-                case "E": return Classification.Equity;
-                case "R": return Classification.Income;
-                case "C": return Classification.CostOfSales;
-                case "X": return Classification.Expense;
-                case "O": return Classification.OtherIncome;
-                default: return Classification.OtherIncome;
+                case "A": return GLClassification.Asset;
+                case "L": return GLClassification.Liability;
+                case "E": return GLClassification.Equity;
+                case "R": return GLClassification.Income;
+                case "C": return GLClassification.CostOfSales;
+                case "X": return GLClassification.Expense;
+                case "O": return GLClassification.OtherIncome;
+                default: return GLClassification.OtherIncome;
             }
         }
 
@@ -375,7 +376,7 @@ namespace Melrivex.Common
                 decimal runningBalance;
                 var registersForAccount = allRegisters.Where(r => r.Account.DisplayID == account.DisplayID);
 
-                if (attr.location == AccountLocation.BS)
+                if (attr.location == Location.BalanceSheet)
                 {
                     runningBalance = account.OpeningBalance;
                     // Balance sheet accounts carry their whole history, so every register up to

@@ -36,7 +36,7 @@ namespace Melrivex.Common
 		/// Import needs a dataset with a source that names a business id in FileId. The remaining
 		/// check is delegated to the API source validation.
 		/// </summary>
-		public bool CanImport(Datasets.DataSet dataset)
+		public bool CanImport(DataSet dataset)
 		{
 			if (dataset == null)
 			{
@@ -58,7 +58,7 @@ namespace Melrivex.Common
 			return Melrivex.Common.Import.ValidAPISource(dataset);
 		}
 
-		public MYOBEssentials(Melrivex.Datasets.Source source) : base(source) { }
+		public MYOBEssentials(Source source) : base(source) { }
 		
 		private IApiConfiguration Configuration
 		{
@@ -86,14 +86,14 @@ namespace Melrivex.Common
 			{
 				if (_OAuthKeyService == null)
 				{
-					_OAuthKeyService = new OAuthKeyService(OAuth.APIType.MYOBEssentials);
+					_OAuthKeyService = new OAuthKeyService(APIType.MYOBEssentials);
 				}
 				// When no tokens are held yet, this getter starts the interactive sign-in. Any
 				// property access can therefore open the login flow. If no auth code comes back,
 				// OAuthResponse stays null.
 				if (_OAuthKeyService.OAuthResponse == null)
 				{
-					var key = new OAuthLogin(OAuth.APIType.MYOBAccountRightLive).GetAuthCode(GetAuthorizationURL(Configuration));
+					var key = new OAuthLogin(APIType.MYOBAccountRightLive).GetAuthCode(GetAuthorizationURL(Configuration));
 					var service = new MYOB.AccountRight.SDK.Services.OAuthService(Configuration);
 					if (!string.IsNullOrEmpty(key))
 					{
@@ -193,7 +193,7 @@ namespace Melrivex.Common
 			return typesResponse.items;
 		}
 
-		public override async Task<List<Ledger>> ImportLedger(Datasets.DataSet dataset, IProgress<double> progress = null, CancellationToken cancellationToken = default(CancellationToken))
+		public override async Task<List<Ledger>> ImportLedger(DataSet dataset, IProgress<double> progress = null, CancellationToken cancellationToken = default(CancellationToken))
 		{
 			var source = dataset.Source;
 

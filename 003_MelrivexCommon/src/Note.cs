@@ -6,7 +6,7 @@ namespace Melrivex.Common
 	/// Account name for a chart-of-accounts entry, specific to one entity type.
 	/// </summary>
 	[Table("COANames")]
-	public class COAName : TableBase
+	public class COAName : TableBase, ITableBase
 	{
 		public int Id { get; set; }
 		public int COAId { get; set; }

@@ -7,7 +7,7 @@ namespace Melrivex.Common
     /// <summary>
     /// One row per column, dataset, division and period combination.
     /// </summary>
-    public class ReportColumnsData : TableBase
+    public class ReportColumnsData : TableBase, ITableBase
     {
         public int Id { get; set; }
         public int ReportColumnId { get; set; }

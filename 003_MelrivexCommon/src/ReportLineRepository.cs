@@ -25,7 +25,7 @@ namespace Melrivex.Common
         /// <summary>
         /// With no report columns, returns an empty list before touching the database.
         /// </summary>
-        public IEnumerable<ReportLine> ReadAll(ReportData report, bool useTradingAccounts, TradingAccount tradingAccountFilter = null, bool keepCon = false)
+        public IEnumerable<ReportLine> ReadAll(ReportData report, bool useTradingAccounts = false, TradingAccount tradingAccountFilter = null, bool keepCon = false)
         {
             if (report.ReportColumns == null || report.ReportColumns.Count() < 1)
             {
@@ -78,7 +78,7 @@ namespace Melrivex.Common
                 IEnumerable<Ledger> columnLedgers = null;
                 if (ids != null)
                 {
-                    var parameters = new { list = ids};
+                    var parameters = new { DataSetsId = ids};
                     columnLedgers = ledgerRepository.Find(parameters, keepCon);
                 }
                 else
@@ -442,7 +442,7 @@ namespace Melrivex.Common
             }
         }
 
-        public IEnumerable<ReportLine> ReadAllFlat(IEnumerable<ReportLine> reportLines, ReportData report, bool showSubtotals = false, bool keepCon = false)
+        public IEnumerable<ReportLine> ReadAllFlat(IEnumerable<ReportLine> reportLines, ReportData report, bool showSubtotals = false, bool keepCon = false, bool editable = false)
         {
             EntityType entityType = report.EntityType;
 

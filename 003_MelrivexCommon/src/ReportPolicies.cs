@@ -12,7 +12,7 @@ namespace Melrivex.Common
     /// Links a template to a policy and records whether that policy is included in it.
     /// </summary>
     [Table("ReportPolicies")]
-    public class ReportPolicy : TableBase
+    public class ReportPolicy : TableBase, ITableBase
     {
         public int Id { get; set; }
         public int ReportTemplateId { get; set; }

@@ -11,7 +11,7 @@ namespace Melrivex.Common
     /// Links a template to a sub-report and records whether it is included.
     /// </summary>
     [Table("ReportSubReports")]
-    public class ReportSubReport: TableBase
+    public class ReportSubReport: TableBase, ITableBase
     {
         public int Id { get; set; }
         public int ReportTemplateId { get; set; }

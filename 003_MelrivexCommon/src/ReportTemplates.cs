@@ -11,7 +11,7 @@ namespace Melrivex.Common
     /// reports live in separate tables keyed by ReportTemplateId.
     /// </summary>
     [Table("ReportTemplates")]
-    public class ReportTemplate : EditableTableBase<Entity>, ICloneable
+    public class ReportTemplate : EditableTableBase<ReportTemplate>, ITableBase, ICloneable
     {
         public int Id { get; set; }
 

@@ -162,7 +162,7 @@ namespace Melrivex.Common
 
             try
             {
-                con.Update(item, transaction);
+                Dapper.DAL.Update(con, item, transaction);
             }
             catch (SQLiteException e)
             {

@@ -10,7 +10,7 @@ namespace Melrivex.Common
     /// Name/value pairs. The setting names must already exist; this repository never adds rows.
     /// </summary>
     [Table("Settings")]
-    public class Setting : TableBase
+    public class Setting : TableBase, ITableBase
     {
         public int Id { get; set; }
         public string Name { get; set; }

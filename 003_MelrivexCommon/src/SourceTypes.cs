@@ -46,7 +46,7 @@ namespace Melrivex.Common
 
         public IEnumerable<Source> GetOwnedSources(int Id)
         {
-            return new SourceRepository().Find(new at<int>(Id), false);
+            return new SourceRepository().Find(new { TypeId = Id }, false);
         }
 
         public override IEnumerable<SourceTypes> ReadAll(bool keepCon = false, IDbTransaction transaction = null)

@@ -8,5 +8,6 @@ namespace Melrivex.Common
         MajorTotal = 0,
         SubTotal = 1,
         None = 2,
+        BottomDiv = 3,
     }
 }

@@ -12,8 +12,6 @@ using Newtonsoft.Json;
 using Melrivex.Common.Cloud.Model;
 using Melrivex.Common.Config;
 using Melrivex.Common.DTOs.SmartWorkpapers;
-using Melrivex.Common.DTOs.SmartWorkpapers.Administration;
-using Melrivex.Common.DTOs.SmartWorkpapers.Products;
 using Serilog;
 using Address = Melrivex.Common.DTOs.SmartWorkpapers.Address;
 using Console = System.Console;

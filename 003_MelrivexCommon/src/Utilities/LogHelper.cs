@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Net.Http;
 using System.Reflection;
-using Melrivex.Common.Cloud.Licensing;
+using static Melrivex.Common.Cloud.Licensing;
 using Melrivex.Common.Config;
 using Serilog;
 using Serilog.Configuration;

@@ -129,7 +129,7 @@ namespace Melrivex.Common.Api.QBOApi
         /// Fetches the ledger lines of one account for the dataset's date range, matched by
         /// AccountNo.
         /// </summary>
-        public override async Task<List<Ledger>> ImportAccountLedger(DataSet dataset, DTOs.Accounts account, IProgress<double> progress = null, CancellationToken cancellationToken = default(CancellationToken))
+        public override async Task<List<Ledger>> ImportAccountLedger(DataSet dataset, Accounts account, IProgress<double> progress = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             if (dataset.Source.FileId == null)
             {

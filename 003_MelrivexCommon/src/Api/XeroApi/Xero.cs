@@ -143,7 +143,7 @@ namespace Melrivex.Common.Api.XeroApi
         /// Only AccountName, AccountNo, ClassificationId and Balance of each line are sent,
         /// together with journal details taken from the dataset.
         /// </summary>
-        public override async Task PostJournal(DataSet dataset, IEnumerable<DTOs.Accounts> lines, JournalExport journalExport)
+        public override async Task PostJournal(DataSet dataset, IEnumerable<Accounts> lines, JournalExport journalExport)
         {
             var ledgerDto = new List<LedgerDto>();
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Melrivex.Common.DTOs.SmartWorkpapers.Administration;
 using Melrivex.Common.DTOs.SmartWorkpapers.Melrivex;
 using Serilog;
 

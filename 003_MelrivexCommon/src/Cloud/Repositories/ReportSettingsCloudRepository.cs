@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Threading.Tasks;
 using Melrivex.Common.Cloud.Model;
-using Melrivex.Common.DTOs.SmartWorkpapers.Administration;
 using Serilog;
 
 namespace Melrivex.Common.Cloud.Repositories

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Melrivex.Common.Cloud.Model;
-using Melrivex.Common.DTOs.SmartWorkpapers.Administration;
 using Melrivex.Common.DTOs.SmartWorkpapers.Melrivex;
 using Serilog;
-using ReportTemplate = Melrivex.Common.DTOs.SmartWorkpapers.Melrivex.ReportTemplate;
 
 namespace Melrivex.Common.Cloud.Repositories
 {
+    using ReportTemplate = Melrivex.Common.DTOs.SmartWorkpapers.Melrivex.ReportTemplate;
+
     /// <summary>
     /// Lists report templates and caches each downloaded template file locally.
     /// </summary>

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melrivex.Common.Constants.Enums;
-using Melrivex.Common.Database.Repositories;
-using Melrivex.Common.Model.Document;
 using Melrivex.Common.Model.Reports;
 
 namespace Melrivex.Common.Services.AutoJournals

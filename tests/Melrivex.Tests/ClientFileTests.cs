@@ -1,0 +1,42 @@
+using System.Linq;
+using Melrivex.Common;
+using Xunit;
+
+namespace Melrivex.Tests
+{
+    public class ClientFileTests
+    {
+        [Fact]
+        public void NewFileIsCreatedOpenedAndReadBack()
+        {
+            using (var file = new ClientFile())
+            {
+                Assert.True(Database.IsActive);
+                Assert.Equal(Migrate.DatabaseVersion.ToString(), new SettingsRepository().GetSetting("Version"));
+                Assert.Contains(new EntityTypeRepository().ReadAll(), t => t.Name == "Company");
+            }
+        }
+
+        [Fact]
+        public void CreateRejectsAFileWithoutTheRepExtension()
+        {
+            Assert.Throws<System.ArgumentException>(() => Creation.CreateDatabase(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "client.xlsx")));
+        }
+
+        [Fact]
+        public void OlderFileIsUpgradedToTheCurrentVersion()
+        {
+            using (var file = new ClientFile())
+            {
+                Database.ExecuteQuery("ALTER TABLE DepreciationRecords DROP COLUMN PreviouslyDisposed");
+                new SettingsRepository().SetSetting("Version", "1.7.3.0");
+                Assert.True(Migrate.NeedsUpgrading);
+
+                Migrate.Run();
+
+                Assert.False(Migrate.NeedsUpgrading);
+                Assert.Equal(1, Database.ExecuteScalar("SELECT COUNT(*) FROM pragma_table_info('DepreciationRecords') WHERE name = 'PreviouslyDisposed'"));
+            }
+        }
+    }
+}
