@@ -2,9 +2,7 @@
 // It signs nobody in: logins report IsLoggedIn = false, and no token can be had.
 using System.Collections.Generic;
 using System.Security.Claims;
-using System.Text;
 using System.Threading.Tasks;
-using System.Web.Script.Serialization;
 
 namespace BusinessFitness.Identity.DesktopClient
 {
@@ -42,31 +40,7 @@ namespace BusinessFitness.Identity.DesktopClient
         {
         }
 
-        // Reads the claims of a JWT's payload (no signature check); anything else gives no claims.
-        public List<Claim> GetClaims(string token)
-        {
-            var claims = new List<Claim>();
-            var parts = token?.Split('.');
-            if (parts == null || parts.Length < 2) return claims;
-            try
-            {
-                var b64 = parts[1].Replace('-', '+').Replace('_', '/');
-                b64 = b64.PadRight(b64.Length + (4 - b64.Length % 4) % 4, '=');
-                var json = Encoding.UTF8.GetString(System.Convert.FromBase64String(b64));
-                var payload = new JavaScriptSerializer().DeserializeObject(json) as Dictionary<string, object>;
-                foreach (var kv in payload ?? new Dictionary<string, object>())
-                {
-                    foreach (var v in kv.Value as object[] ?? new[] { kv.Value })
-                        claims.Add(new Claim(kv.Key, v is bool b ? (b ? "true" : "false") : v?.ToString() ?? ""));
-                }
-            }
-            catch (System.FormatException)
-            {
-            }
-            catch (System.ArgumentException)
-            {
-            }
-            return claims;
-        }
+        // No token is ever issued, so there are no claims to read.
+        public List<Claim> GetClaims(string token) => new List<Claim>();
     }
 }
