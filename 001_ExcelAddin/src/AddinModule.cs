@@ -19,6 +19,8 @@ using Serilog.Events;
 using ConfigInjector;
 using ConfigInjector.QuickAndDirty;
 using ExcelAddin.Configuration;
+using Import = ExcelAddin.Common.Import;
+using AssetImport = ExcelAddin.Common.AssetImport;
 
 namespace ExcelAddin
 {
@@ -268,7 +270,7 @@ namespace ExcelAddin
       Log.Debug("Refresh Ribbons for {WorkbookType}", workbookType);
       // Settings are available for every Melrivex workbook type, including asset import, while
       // refresh covers only reports and workpapers.
-      adxRibbonButton2.Enabled = workbookType != WorkbookType.NotMelrivex;
+      adxRibbonButton2.Enabled = workbookType != WorkbookType.None;
       adxRibbonButton3.Enabled = workbookType == WorkbookType.MelrivexReport || workbookType == WorkbookType.MelrivexWorkpaper;
       adxRibbonButton5.Enabled = workbookType == WorkbookType.MelrivexReport;
       AutoPageBreak.Enabled = workbookType == WorkbookType.MelrivexReport;

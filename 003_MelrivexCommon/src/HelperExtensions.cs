@@ -30,6 +30,11 @@ namespace Melrivex.Common
             return value == 0;
         }
 
+        public static DateTime SQLToDate(this string value)
+        {
+            return DateConv.SQLToDate(value);
+        }
+
         /// <summary>Inclusive at both ends.</summary>
         public static bool Between(this int value, int low, int high)
         {

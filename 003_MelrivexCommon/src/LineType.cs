@@ -23,6 +23,10 @@ namespace Melrivex.Common
         [Description("Header")]
         RegularHeader = COA,
         [Description("Account")]
-        A = Line
+        A = Line,
+        Totalizer = Total,
+        Heading = NoteHeader,
+        Accumulator = COA,
+        Statistic = Blank
     }
 }

@@ -1,6 +1,4 @@
-using ExcelAddin.Targets;
 using ExcelAddin.Views;
-using ExcelAddin.Views.ViewModels;
 using Melrivex.Common;
 using System;
 using System.Collections.Generic;

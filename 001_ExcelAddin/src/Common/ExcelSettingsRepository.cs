@@ -50,9 +50,9 @@ namespace ExcelAddin.Common
 
         public virtual T Read()
         {
-            // The base class refuses plain Melrivex workbooks and reads any other type. The
-            // subclasses narrow this to their own type.
-            if (Utils.GetWorkbookType(Workbook) != WorkbookType.Melrivex)
+            // The base class refuses workbooks that are not Melrivex ones and reads any Melrivex
+            // type. The subclasses narrow this to their own type.
+            if (Utils.GetWorkbookType(Workbook) != WorkbookType.None)
             {
                 T settings = new T();
                 settings.FileConnectionString = Utils.GetNamedRangeValue<string>($"Setting_{nameof(settings.FileConnectionString)}", Workbook, true);
@@ -72,7 +72,7 @@ namespace ExcelAddin.Common
 
         public virtual bool Save(T settings)
         {
-            if (Utils.GetWorkbookType(Workbook) != WorkbookType.Melrivex)
+            if (Utils.GetWorkbookType(Workbook) != WorkbookType.None)
             {
                 try
                 {

@@ -1,7 +1,6 @@
 using Excel = Microsoft.Office.Interop.Excel;
 using System;
 using ExcelAddin.Views;
-using ExcelAddin.ViewModels;
 using System.Windows;
 using static System.Windows.MessageBox;
 

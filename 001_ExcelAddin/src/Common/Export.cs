@@ -1,5 +1,5 @@
 using AddinExpress.MSO;
-using ExcelAddin.Logic;
+using Excel = Microsoft.Office.Interop.Excel;
 using Melrivex.Common;
 using System;
 using System.Linq;

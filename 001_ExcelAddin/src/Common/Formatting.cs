@@ -1,5 +1,3 @@
-using ExcelAddin.Targets;
-using ExcelAddin.Views.ViewModels;
 using Melrivex.Common;
 using Serilog;
 using System;

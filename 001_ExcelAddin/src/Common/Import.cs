@@ -125,16 +125,15 @@ namespace ExcelAddin.Common
             Excel.Range range = null;
             try
             {
-                AccountConverter converter = GetAccountConverter(AccountSystem.AP);
+                AccountConverter converter = GetAccountConverter(AccountSystem.APS);
                 sheet = (Excel.Worksheet)AddinModule.CurrentInstance.ExcelApp.ActiveSheet;
                 workbook = sheet.Parent as Excel.Workbook;
                 range = sheet.UsedRange;
                 List<EditableLedger> entities = ProcessRange(ImportType.APS, range, true);
                 foreach (var entity in entities)
                 {
-                    // The lookup uses AccountNo, not DisplayAccountNo, which is the property
-                    // ProcessAPSRow sets.
-                    entity.ClassificationId = converter(entity.AccountNo).classification;
+                    // ProcessAPSRow sets the account number as DisplayAccountNo.
+                    entity.ClassificationId = converter(entity.DisplayAccountNo).classification;
                 }
                 entities = entities.Where(a => a.Balance != 0).ToList();
                 UIHelpers.OpenWindow(new Views.ExcelImportView(workbook, entities));

@@ -54,8 +54,8 @@ namespace ExcelAddin.Common
                             // The SortId is read from the selected row. A blank or non-integer
                             // value falls through to the prompt.
                             sortIdRange = currentWorksheet.Cells[formulaCell.Row, sortIdColumn.Value] as Excel.Range;
-                            if (sortIdRange != null && sortIdRange.Value2 != null &&
-                                int.TryParse(sortIdRange.Value2.ToString(), out var sortId))
+                            if (sortIdRange != null && (object)sortIdRange.Value2 != null &&
+                                int.TryParse(((object)sortIdRange.Value2).ToString(), out var sortId))
                             {
                                 // The comparative flag tells the view which figure was picked.
                                 UIHelpers.OpenWindow(new LedgerView(workbook, sortId, isComparativeSelected));

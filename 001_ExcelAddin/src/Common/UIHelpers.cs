@@ -89,6 +89,23 @@ namespace ExcelAddin.Common
             }
         }
 
+        /// <summary>
+        /// The first descendant of type T in the visual tree, searched depth first; null if none.
+        /// </summary>
+        public static T GetFirstChildByType<T>(this DependencyObject parent) where T : DependencyObject
+        {
+            for (var i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                var child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+                var found = child as T ?? child.GetFirstChildByType<T>();
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
         private  static void HandleException(Exception e, bool report = true, string title = null, string message = null)
         {
             try

@@ -81,9 +81,9 @@ namespace ExcelAddin.Common
 
 		#region "Settings"
 
-		private static Configuration _settings;
+		private static System.Configuration.Configuration _settings;
 
-		public static Configuration Settings
+		public static System.Configuration.Configuration Settings
 		{
 			get
 			{
@@ -221,7 +221,7 @@ namespace ExcelAddin.Common
 			return null;
 		}
 
-		public static void UpdateRange(string namedRange, object value, Excel.Workbook workbook, bool IsDate = false, bool isOptional = true)
+		public static void UpdateRange(string namedRange, object value, Excel.Workbook workbook, bool IsDate = false, bool isOptional = true, bool doRecalc = false)
 		{
 			Excel.Range range = null;
 			try
@@ -237,6 +237,8 @@ namespace ExcelAddin.Common
 							range.Value = value;
 						else
 							range.Value2 = value;
+						if (doRecalc)
+							AddinModule.CurrentInstance.ExcelApp.Calculate();
 
 					}
 					else

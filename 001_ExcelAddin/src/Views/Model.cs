@@ -10,6 +10,7 @@ using MahApps.Metro.Controls.Dialogs;
 using ExcelAddin.Common;
 using System.Windows.Input;
 using System.Threading.Tasks;
+using Import = Melrivex.Common.Import;
 
 namespace ExcelAddin.Views
 {
@@ -177,11 +178,11 @@ namespace ExcelAddin.Views
 				if (IsConnected)
 				{
 					// Reload our current information before attempting to load the details
-					var selectedLine = new SortingRepository().FindById(SortingId, attach: false);
+					var selectedLine = new SortingRepository().FindById(SortingId, keepCon: false);
 					// The line is re-read from its id. If the sorting has no LineId, Line keeps
 					// whatever value it already had.
 					if (selectedLine?.LineId != null)
-						Line = new LineRepository().FindById(selectedLine.LineId.Value, attach: false);
+						Line = new LineRepository().FindById(selectedLine.LineId.Value, keepCon: false);
 					
 					// A line with no owned accounts has nothing to report, so it is treated as an
 					// error rather than shown as an empty table.
@@ -191,7 +192,7 @@ namespace ExcelAddin.Views
 					// Get the id of the dataset to get the ledgers for
 					DatasetId = dataSetId ?? (ForComparative ? settings.CompareDataSetId : settings.DataSetId);
 
-					Dataset = new DataSetsRepository().FindById(DatasetId, attach: false);
+					Dataset = new DataSetsRepository().FindById(DatasetId, keepCon: false);
 
 					if (Dataset == null)
 						throw new HandledException("Cannot find Dataset to which balances relate");
@@ -228,7 +229,7 @@ namespace ExcelAddin.Views
 			{
 				// Ledgers from exported journals are left out, while ledgers with no journal are
 				// kept. They are ordered by journal sort order, falling back to the journal id.
-				Ledgers = repo.Find(new { DataSetId = Dataset.Id, AccountNo = Line.OwnedAccounts.Select(a => a.AccountNo).ToArray() }, attach: false)
+				Ledgers = repo.Find(new { DataSetId = Dataset.Id, AccountNo = Line.OwnedAccounts.Select(a => a.AccountNo).ToArray() }, keepCon: false)
 					.Where(l => l.Journal == null || l.Journal.IsExported == false)
 					.OrderBy(l => l.Journal?.SortOrder ?? l.JournalId);
 			}
@@ -368,10 +369,10 @@ namespace ExcelAddin.Views
 		public bool NoDatasetSelected => selectedDataSet == null;
 		public bool ShowMovementJournalComment => selectedDataSet != null && selectedDataSet.UseMovementJournals;
 		/// <summary>
-		/// False when the dataset has no source type. It is true only for a known type that is not
-		/// Excel.
+		/// False when the dataset has no source type. It is true only for a source type that maps to
+		/// an API; GetAPIType gives None for Excel sources.
 		/// </summary>
-		public bool NotExcelDataSet => selectedDataSet?.Source?.SourceType != null && Import.GetAPIType(selectedDataSet.Source.SourceType) != APIType.Excel;
+		public bool NotExcelDataSet => selectedDataSet?.Source?.SourceType != null && Import.GetAPIType(selectedDataSet.Source.SourceType) != APIType.None;
 
 		public ObservableCollection<EditableLedger> ledgers { get; set; }
 		public ObservableCollection<EditableLedger> modifiedLedgers { get; set; }
@@ -566,7 +567,7 @@ namespace ExcelAddin.Views
 		internal void ReloadDataSets()
 		{
 			// With no entity chosen, all normal datasets are shown.
-			datasets = datasetsRepository.ReadAllNormal(attach: false);
+			datasets = datasetsRepository.ReadAllNormal(keepCon: false);
 
 			// If an entity has been chosen then only show the data sets for that entity
 			if (selectedEntity != null)
@@ -622,9 +623,9 @@ namespace ExcelAddin.Views
 			// Classifications are read once and kept across reloads. Entities and datasets are
 			// re-read every time.
 			if (classifications.IsEmpty())
-				classifications = classificationRepository.ReadAll(attach: false);
+				classifications = classificationRepository.ReadAll(keepCon: false);
 
-			entities = entityRepository.ReadAll(attach: false);
+			entities = entityRepository.ReadAll(keepCon: false);
 			ReloadDataSets();
 		}
 

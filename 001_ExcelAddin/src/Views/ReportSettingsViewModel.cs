@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using ExcelAddin.Common;
 using ExcelAddin.Views.ReportSettingsCommands;
 using MahApps.Metro.Controls.Dialogs;
+using Melrivex.Common;
 
 namespace ExcelAddin.Views
 {

@@ -4,6 +4,7 @@ using Melrivex.Common;
 using System;
 using System.Linq;
 using Excel = Microsoft.Office.Interop.Excel;
+using Import = Melrivex.Common.Import;
 
 namespace ExcelAddin.Views.ExcelImportCommands
 {

@@ -2,7 +2,7 @@ using ExcelAddin.Common;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Melrivex.Common;
-using Melrivex.Common.Cloud.Licensing;
+using static Melrivex.Common.Cloud.Licensing;
 using System;
 using Excel = Microsoft.Office.Interop.Excel;
 

@@ -1,6 +1,6 @@
 using MahApps.Metro.Controls.Dialogs;
 using Melrivex.Common;
-using Melrivex.Common.Cloud.Licensing;
+using static Melrivex.Common.Cloud.Licensing;
 using System;
 
 namespace ExcelAddin.Views.RefreshCommands

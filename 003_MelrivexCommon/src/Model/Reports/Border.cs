@@ -10,6 +10,7 @@ namespace Melrivex.Common.Model.Reports
         Top,
         Bottom,
         Left,
-        Right
+        Right,
+        Box = All
     }
 }
