@@ -1,4 +1,5 @@
 using MahApps.Metro.Controls;
+using MahApps.Metro.Controls.Dialogs;
 using Melrivex.Common;
 using System;
 using System.Collections.Generic;

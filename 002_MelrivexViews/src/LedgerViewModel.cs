@@ -89,7 +89,7 @@ namespace Melrivex.Views
             var repository = new LedgerRepository();
             List<Ledger> combined = new List<Ledger>();
             // Only stored rows whose JournalId is null or zero count as stored balances.
-            var matchledger = new ObservableCollection<Ledger>(repository.Find(new { DataSetId }).Where(l => l.JournalId.IsNullOrZero()).ToList());
+            var matchledger = new ObservableCollection<Ledger>(repository.Find(new { DataSetsId = DataSetId }).Where(l => l.JournalId.IsNullOrZero()).ToList());
             foreach(var importedLedger in ImportedLedgers)
             {
                 // When several stored rows share an AccountNo, only the first one found is used.

@@ -87,7 +87,7 @@ namespace Melrivex.Views
                 var repo = new AssetGroupRepository();
                 // Every asset group for the year's entity is recalculated, not just those touched
                 // by the change.
-                var groups = repo.Find(new { CompanyId = Year.EntityId });
+                var groups = repo.Find(new { EntityId = Year.EntityId });
 
                 await Task.Run(() => repo.RecalculateAssetGroup(groups, progress));
 

@@ -34,5 +34,10 @@ namespace Melrivex.Common
         /// Class
         /// </summary>
         Class = 0x05,
+
+        /// <summary>
+        /// File sources (Excel), which have no API (same as None)
+        /// </summary>
+        File = None,
     }
 }

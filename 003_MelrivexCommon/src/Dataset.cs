@@ -99,6 +99,12 @@ namespace Melrivex.Common
         [Editable(false)]
 		public Entity Entity { get; set; }
 
+		[Editable(false)]
+		public bool IsAutoCalculate { get; set; }
+
+		[Editable(false)]
+		public bool IsSplitIntoAnnexures { get; set; }
+
 		private Source _Source;
 
 		[Editable(false)]

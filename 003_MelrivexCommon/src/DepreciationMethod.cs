@@ -20,10 +20,8 @@ namespace Melrivex.Common
         Manual = 0x10,
         [Description("Capital Works Deductions")]
         CapitalWorksDeductions = 0x20,
-        [Description("Immediate Write Off")]
-        WrittenOffImmediately = ImmediateWriteOff,
-        [Description("Immediate Write Off")]
-        PrimeCostImmediateWrite = ImmediateWriteOff,
+        WrittenOffImmediately = Pool,
+        PrimeCostImmediateWrite = Pool,
         [Description("Immediate Write Off")]
         Immediate = ImmediateWriteOff,
         DiminishingPool = Pool,

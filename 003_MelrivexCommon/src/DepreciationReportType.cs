@@ -20,7 +20,7 @@ namespace Melrivex.Common
         PoolingAccounting = 16,
         [Description("Tax Return Report")]
         TaxReturn = 32,
-        Private = 64,
+        Private = Taxation,
         [Description("Full Summary")]
         All = FullSummary,
         CostSummary = Taxation,

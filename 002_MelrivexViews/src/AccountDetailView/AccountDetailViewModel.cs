@@ -181,7 +181,7 @@ namespace Melrivex.Views.AccountDetailView
             // EditLineCommand is disabled.
             if (Account.LineId.IsNullOrZero() == false)
             {
-                Line = new LineRepository().FindById(Account.LineId.Value, withMappings: false);
+                Line = new LineRepository().FindById(Account.LineId.Value);
             }
             Location = GetTrail(Account);
 
@@ -205,7 +205,7 @@ namespace Melrivex.Views.AccountDetailView
                 return "Not linked to an Account";
             }
 
-            var line = new LineRepository().FindById(account.LineId.Value, withMappings: true);
+            var line = new LineRepository().FindById(account.LineId.Value);
             var allcoa = new COARepository().ReadAll();
             var builder = new StringBuilder();
 

@@ -31,7 +31,7 @@ namespace Melrivex.Views.AccountDetailView
                 }
                 // Attaches the view model's line to the sorting before the dialog is shown.
                 sorting.Line = line;
-                var detailWindow = new LineDetail(sorting) { ShowInTaskbar = false, Owner = Application.Current.MainWindow };
+                var detailWindow = new LineDetail(sorting, null) { ShowInTaskbar = false, Owner = Application.Current.MainWindow };
                 detailWindow.ShowDialog();
             }
             catch (Exception ex)

@@ -164,7 +164,7 @@ namespace Melrivex.Views.AssetsDetail
             // In tests the year lookup is skipped and Years stays null.
             if (!IsTesting)
             {
-                Years = new ObservableCollection<DepreciationYear>(new DepreciationYearRepository().Find(new NumCriteria<int>(Asset.AssetGroup.EntityId)).OrderBy(y => y.Year).ToList());
+                Years = new ObservableCollection<DepreciationYear>(new DepreciationYearRepository().Find(new { EntityId = Asset.AssetGroup.EntityId }).OrderBy(y => y.Year).ToList());
                 // The empty first entry lets the combo box clear CommenceCalculationYear back to
                 // null.
                 Years.Insert(0, new DepreciationYear { NullableId = null, NullableYear = null });

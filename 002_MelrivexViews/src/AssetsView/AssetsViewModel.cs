@@ -11,7 +11,6 @@ namespace Melrivex.Views.AssetsView
 
 	using Common;
 	using Common.DTOs;
-	using Common.Encryption;
 	using Common.Utilities;
 	using GongSolutions.Wpf.DragDrop;
 	using MahApps.Metro.Controls.Dialogs;

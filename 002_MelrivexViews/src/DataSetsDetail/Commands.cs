@@ -104,16 +104,15 @@ namespace Melrivex.Views.DataSetsDetail
                 IEnumerable<DataSet> filteredDataSets = null;
 
                 // A consolidated group may take child datasets from any entity; any other entity
-                // only from its own. Both cases keep to the exact same period start and end dates
-                // and skip deleted datasets.
+                // only from its own. Both cases keep to the exact same period start and end dates.
                 if (ds.Entity.IsConsolidatedGroup)
                 {
-                    filteredDataSets = new DataSetsRepository().Find(new { IsDeleted = false }, false).Where(d => d.PeriodStartDate == ds.PeriodStartDate
+                    filteredDataSets = new DataSetsRepository().ReadAll(false).Where(d => d.PeriodStartDate == ds.PeriodStartDate
                                                                                                      && d.PeriodEndDate == ds.PeriodEndDate);
                 }
                 else
                 {
-                    filteredDataSets = new DataSetsRepository().Find(new { EntityId = ds.Entity.Id, IsDeleted = false }, false).Where(d => d.PeriodStartDate == ds.PeriodStartDate
+                    filteredDataSets = new DataSetsRepository().Find(new { EntityId = ds.Entity.Id }, false).Where(d => d.PeriodStartDate == ds.PeriodStartDate
                                                                                                      && d.PeriodEndDate == ds.PeriodEndDate);
                 }
 

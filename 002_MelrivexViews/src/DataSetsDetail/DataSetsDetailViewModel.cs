@@ -58,7 +58,7 @@ namespace Melrivex.Views.DataSetsDetail
                 // Parseable input is stored in SQL format. Anything else is stored exactly as
                 // typed.
                 if (DateTime.TryParse(value, out startDate))
-                    DataSet.PeriodStartDate = DateConv.DateToSQL(new DateTime?(startDate));
+                    DataSet.PeriodStartDate = DateConv.DateToSQL(startDate);
                 else
                     DataSet.PeriodStartDate = value;
 
@@ -87,7 +87,7 @@ namespace Melrivex.Views.DataSetsDetail
             {
                 DateTime endDate;
                 if (DateTime.TryParse(value, out endDate))
-                    DataSet.PeriodEndDate = DateConv.DateToSQL(new DateTime?(endDate));
+                    DataSet.PeriodEndDate = DateConv.DateToSQL(endDate);
                 else
                     DataSet.PeriodEndDate = value;
 
@@ -110,7 +110,7 @@ namespace Melrivex.Views.DataSetsDetail
             }
             set
             {
-                DataSet.PeriodStartDate = DateConv.DateToSQL(new DateTime?(value));
+                DataSet.PeriodStartDate = DateConv.DateToSQL(value);
                 OnPropertyChanged("PeriodStartDate");
                 OnPropertyChanged("StartDate");
             }
@@ -129,7 +129,7 @@ namespace Melrivex.Views.DataSetsDetail
             }
             set
             {
-                DataSet.PeriodEndDate = DateConv.DateToSQL(new DateTime?(value));
+                DataSet.PeriodEndDate = DateConv.DateToSQL(value);
                 OnPropertyChanged("PeriodEndDate");
                 OnPropertyChanged("EndDate");
             }
@@ -371,7 +371,7 @@ namespace Melrivex.Views.DataSetsDetail
                 {
                     _balanceDisplay = value;
                     ChangeFilter(value);
-                    OnPropertyChanged("BalancesDisplayType");
+                    OnPropertyChanged("BalanceDisplay");
                 }
                 OnPropertyChanged("CanPostJournals");
                 OnPropertyChanged("PostJournalButtonText");
@@ -390,7 +390,7 @@ namespace Melrivex.Views.DataSetsDetail
                 {
                     _consolidationDisplay = value;
                     RefreshConsolidatedBalances(value);
-                    OnPropertyChanged("ConsolidationsDisplayType");
+                    OnPropertyChanged("ConsolidationDisplay");
                 }
             }
         }
@@ -708,7 +708,7 @@ namespace Melrivex.Views.DataSetsDetail
                 case BalanceDisplayType.ImportedLedgers:
                     // f stays null here. That is harmless, because the Ledger view skips the
                     // account query below.
-                    Ledgers = new ObservableCollection<Ledger>(ledgerRepository.Find(new { DataSetId = DataSet.Id }).Where(l => l.JournalId.IsNullOrZero()).ToList());
+                    Ledgers = new ObservableCollection<Ledger>(ledgerRepository.Find(new { DataSetsId = DataSet.Id }).Where(l => l.JournalId.IsNullOrZero()).ToList());
                     ViewType = BalanceType.Ledger;
                     break;
             }
@@ -731,7 +731,7 @@ namespace Melrivex.Views.DataSetsDetail
         public void RefreshJournals()
         {
             var repository = new JournalRepository();
-            journals = new ObservableCollection<Journal>(repository.Find(new { DataSetId = DataSet.Id }));
+            journals = new ObservableCollection<Journal>(repository.Find(new { DataSetsId = DataSet.Id }));
             // Each journal is pointed at the instance being edited rather than a separate copy.
             journals.ForEach(j => j.DataSet = DataSet);
             JournalsViewSource = new CollectionViewSource();

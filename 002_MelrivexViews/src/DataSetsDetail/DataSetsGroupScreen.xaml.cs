@@ -1,4 +1,3 @@
-using MMy1.DataSetsDetail;
 using Melrivex.Common;
 using System.Windows;
 using System.Windows.Input;

@@ -84,7 +84,7 @@ namespace Melrivex.Views.DepreciationJournal {
             // Only accounts of the dataset's entity source, ordered by account number. accounts is
             // a separate collection, so replacing it raises change notification without altering
             // allAccounts.
-            allAccounts = new AccountsRepository().Find(new { EntitySourceId = dataset.SourceId }, false).OrderBy(s => s.AccountNo);
+            allAccounts = new AccountsRepository().Find(new { SourceId = dataset.SourceId }, false).OrderBy(s => s.AccountNo);
             accounts = new ObservableCollection<Accounts>(allAccounts);
 
             var classificationRepository = new ClassificationRepository();

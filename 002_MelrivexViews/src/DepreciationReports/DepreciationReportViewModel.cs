@@ -113,8 +113,8 @@ namespace Melrivex.Views.DepreciationReports
                             !expandPreviouslyDisposed);
                     break;
 
-                case DepreciationReportType.Taxation:
-                    // Tax views group rows by pool description and pass a null group filter, so
+                case DepreciationReportType.PoolingAccounting:
+                    // Pooling views group rows by pool description and pass a null group filter, so
                     // the report's asset-group filter does not apply here.
                     DepreciationRecords =
                         assetGroupRepository.SummariseReportRows(
@@ -132,9 +132,9 @@ namespace Melrivex.Views.DepreciationReports
                     break;
 
                 case DepreciationReportType.TaxationDetail:
-                    // The detail view takes unfiltered accounting records with the final flag
-                    // false, unlike the summarised taxation view, which passes true.
-                    List<DepreciationRecord> records = assetGroupRepository.GetDepreciationRecords(Report.EntityId, DepreciationType.Accounting, Report.Year, null, false);
+                    // The detail view takes unfiltered taxation records with the final flag
+                    // false, unlike the summarised pooling views, which pass true.
+                    List<DepreciationRecord> records = assetGroupRepository.GetDepreciationRecords(Report.EntityId, DepreciationType.Taxation, Report.Year, null, false);
 
                     TaxReport = new TaxReport(records);
                     break;

@@ -1,7 +1,6 @@
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Melrivex.Common;
-using Melrivex.Common.MYOB;
 using Melrivex.Views.LineDetailView;
 using Melrivex.Views.MatchingRulesView;
 using System;

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Melrivex.Common;
-using Melrivex.Views.AdvancedSearchView;
 using GongSolutions.Wpf.DragDrop;
 
 

@@ -120,7 +120,7 @@ namespace Melrivex.Views.PoolAllocation
 
         /// <summary>
         /// An unassigned group always takes the pool. A pooled group is moved only if it joined in
-        /// this year, judged by CommenceCalculationYear for immediate write-off and by
+        /// this year, judged by CommenceCalculationYear for the Pool method and by
         /// YearEnteredPool otherwise.
         /// </summary>
         private void AssignPool(DepreciationGroup group)
@@ -131,20 +131,20 @@ namespace Melrivex.Views.PoolAllocation
             {
                 if (group.DepreciationMethod == DepreciationMethod.WrittenOffImmediately)
                 {
-                    if (group.CommenceCalculationYear != ViewModel.Year.Year)
+                    if (group.CommenceCalculationYear != ViewModel.Year.Id)
                         return;
                 }
                 else
                 {
-                    if (group.YearEnteredPool != ViewModel.Year.Year)
+                    if (group.YearEnteredPool != ViewModel.Year.Id)
                         return;
                 }
             }
 
 
             group.DepreciationPool = ViewModel.Pool;
-            // In the group's first year the asset is written off immediately. In a later year the
-            // group records this year as its year of entry instead.
+            // In the group's first year the group is pooled from the start (the Pool method). In a
+            // later year the group records this year as its year of entry instead.
             if (group.FirstYear.Id == ViewModel.Year.Id)
                 group.DepreciationMethod = DepreciationMethod.WrittenOffImmediately;
             else

@@ -123,21 +123,21 @@ public class PoolAllocationViewModel : ViewModelBase
         IEnumerable<AssetGroup> groups = assetGroupRepository.Find(new { Year.EntityId }, false);
         
         // Retrieve the list of assets and add filter
-        IEnumerable<Asset> list = assetRepository.Find(new { GroupIds = groups.Select(g => g.Id).ToArray() }, false).ToList();
+        IEnumerable<Asset> list = assetRepository.Find(new { AssetGroupId = groups.Select(g => g.Id).ToArray() }, false).ToList();
         list.AddYearFilter(Year);
 
         // Filter the list
         if (AllocateTaxation == true)
         {
-            // Pooled assets qualify by the year they entered the pool. Immediate write-off assets
-            // use CommenceCalculationYear instead. For example, with Year.Year 2024, a
-            // PrimeCostImmediateWrite asset with CommenceCalculationYear 2024 passes whatever its
+            // Pooled assets qualify by the year they entered the pool. Assets pooled from the start
+            // (the Pool method) use CommenceCalculationYear instead. Both hold year Ids: with Year.Id
+            // 3, a Pool method asset with CommenceCalculationYear 3 passes whatever its
             // YearEnteredPool is.
             list = list.Where(a => a.Taxation.DepreciationPool != DepreciationPool.NotSelected
                                     && (
-                                            (a.Taxation.DepreciationMethod != DepreciationMethod.PrimeCostImmediateWrite && a.Taxation.YearEnteredPool == Year.Year)
+                                            (a.Taxation.DepreciationMethod != DepreciationMethod.PrimeCostImmediateWrite && a.Taxation.YearEnteredPool == Year.Id)
                                             ||
-                                            (a.Taxation.DepreciationMethod == DepreciationMethod.PrimeCostImmediateWrite && a.Taxation.CommenceCalculationYear == Year.Year)
+                                            (a.Taxation.DepreciationMethod == DepreciationMethod.PrimeCostImmediateWrite && a.Taxation.CommenceCalculationYear == Year.Id)
                                         )
                        )
                        .Where(a => a.Taxation.FirstYear.Year <= Year.Year)
@@ -149,9 +149,9 @@ public class PoolAllocationViewModel : ViewModelBase
         {
             list = list.Where(a => a.Accounting.DepreciationPool != DepreciationPool.NotSelected
                                     && (
-                                            (a.Accounting.DepreciationMethod != DepreciationMethod.PrimeCostImmediateWrite && a.Accounting.YearEnteredPool == Year.Year)
+                                            (a.Accounting.DepreciationMethod != DepreciationMethod.PrimeCostImmediateWrite && a.Accounting.YearEnteredPool == Year.Id)
                                             ||
-                                            (a.Accounting.DepreciationMethod == DepreciationMethod.PrimeCostImmediateWrite && a.Accounting.CommenceCalculationYear == Year.Year)
+                                            (a.Accounting.DepreciationMethod == DepreciationMethod.PrimeCostImmediateWrite && a.Accounting.CommenceCalculationYear == Year.Id)
                                         )
                        )
                        .Where(a => a.Accounting.FirstYear.Year <= Year.Year)

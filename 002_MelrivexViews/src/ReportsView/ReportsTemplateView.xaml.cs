@@ -22,7 +22,8 @@ namespace Melrivex.Views.ReportsView
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-          
+            // The chosen template drives the view model; a null selection falls back to the default.
+            viewModel.ReportTemplate = (sender as ComboBox)?.SelectedItem as ReportTemplate;
         }
 
 

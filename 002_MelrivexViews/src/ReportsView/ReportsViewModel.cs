@@ -11,7 +11,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Data;
 using GongSolutions.Wpf.DragDrop;
 using MahApps.Metro.Controls.Dialogs;
-using Transaction = Melrivex.Common.Transaction;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
@@ -504,7 +503,7 @@ namespace Melrivex.Views.ReportsView
                 this.DataSetsViewSource.View.GroupDescriptions.Add(new PropertyGroupDescription("Entity.Name"));
                 this.DataSetsViewSource.View.SortDescriptions.Add(new System.ComponentModel.SortDescription("PeriodEndDate", System.ComponentModel.ListSortDirection.Descending));
             };
-            reportColumns.ForEach(rc => rc.OnPropertyChanged("Dataset"));
+            reportColumns.ForEach(rc => rc.OnPropertyChanged("DataSet"));
         }
 
         /// <summary>

@@ -79,7 +79,7 @@ namespace Melrivex.Views.Sources
         {
             get
             {
-                return Source.FileName != null || Source.AccountSystem != AccountSystems.Unknown;
+                return Source.FileName != null || Source.AccountSystem != AccountSystem.Unknown;
             }
         }
 

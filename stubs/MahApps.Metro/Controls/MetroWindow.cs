@@ -19,7 +19,7 @@ namespace MahApps.Metro.Controls
             base.OnInitialized(e);
             if (LeftWindowCommands == null && RightWindowCommands == null)
                 return;
-            var content = Content as UIElement;
+            var content = Content;
             Content = null;
             var bar = new DockPanel { LastChildFill = false };
             if (LeftWindowCommands != null) { DockPanel.SetDock(LeftWindowCommands, Dock.Left); bar.Children.Add(LeftWindowCommands); }
@@ -27,7 +27,7 @@ namespace MahApps.Metro.Controls
             var root = new DockPanel();
             DockPanel.SetDock(bar, Dock.Top);
             root.Children.Add(bar);
-            if (content != null) root.Children.Add(content);
+            if (content != null) root.Children.Add(content as UIElement ?? new ContentPresenter { Content = content });
             Content = root;
         }
     }

@@ -12,7 +12,6 @@ using Serilog;
 using Melrivex.Common;
 using Melrivex.Common.Cloud;
 using Melrivex.Common.DTOs.SmartWorkpapers;
-using Melrivex.Common.Models;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;

@@ -13,7 +13,6 @@ using Melrivex.Common;
 using Melrivex.Common.Api.QBOApi;
 using Melrivex.Common.Cloud;
 using Melrivex.Common.DTOs.SmartWorkpapers;
-using Melrivex.Common.Models;
 using Application = System.Windows.Application;
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;

@@ -77,7 +77,7 @@ namespace Melrivex.Views.Importers.XeroView
         public IEnumerable<AccountingFile> Files { get { return _files; } set { _files = value; OnPropertyChanged("Files"); } }
 
         private readonly ApiService _apiService;
-        private readonly Xero _xeroService;
+        private readonly global::Melrivex.Common.Api.XeroApi.Xero _xeroService;
         private bool _isLoading;
         private bool _isConnecting;
         private bool _showManageLink;
@@ -95,7 +95,7 @@ namespace Melrivex.Views.Importers.XeroView
             this.DataContext = this;
             this.Window = parent;
             _apiService = new ApiService();
-            _xeroService = new Xero(source);
+            _xeroService = new global::Melrivex.Common.Api.XeroApi.Xero(source);
             this.Source = source;
             InitializeComponent();
             LoadFiles();

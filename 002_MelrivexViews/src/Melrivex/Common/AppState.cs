@@ -10,11 +10,8 @@ namespace Melrivex.Common
 	using Cloud;
 	using Cloud.Repositories;
 	using Common.DTOs.SmartWorkpapers.Melrivex;
-	using DifferingReports;
-	using Encryption;
 	using MahApps.Metro.Controls;
 	using MahApps.Metro.Controls.Dialogs;
-	using Presentation.Dialog;
 	using Serilog.Events;
 	using System.Threading.Tasks;
 	using Utilities;
@@ -31,7 +28,7 @@ namespace Melrivex.Common
 
 		public static MainWindow MainWindow { get; set; }
 
-		public static IEnumerable<ReportTemplate> CloudReportTemplates { get; set; }
+		public static IEnumerable<Common.DTOs.SmartWorkpapers.Melrivex.ReportTemplate> CloudReportTemplates { get; set; }
 
 		public static Guid? DefaultCloudReportTemplateId { get; set; }
 
