@@ -45,7 +45,7 @@ namespace Melrivex.Common
             // The record query is limited to this entity's years and to this one group id.
             var yearIds = allYears.Select(i => i.Id).Distinct().ToArray();
 
-            item.DepreciationRecords = new DepreciationRecordRepository().FindPOCO(new { yearIds, groupIds = item.Id }, keepCon: false);
+            item.DepreciationRecords = new DepreciationRecordRepository().FindPOCO(new { YearId = yearIds, DepreciationGroupId = item.Id }, keepCon: false);
 
             foreach (var record in item.DepreciationRecords)
             {
@@ -78,7 +78,7 @@ namespace Melrivex.Common
             {
                 var assetIds = items.Select(i => i.AssetId).Distinct().ToArray();
 
-                assets = new AssetRepository().FindPOCO(new { assetIds }, keepCon: keepCon).ToList();
+                assets = new AssetRepository().FindPOCO(new { Id = assetIds }, keepCon: keepCon).ToList();
 
             }
 
@@ -156,7 +156,7 @@ namespace Melrivex.Common
                     var myItemIds = groupIds.Skip(groupIds.Length - itemsRemaining).Take(loop).ToList();
 
 
-                    records.AddRange(depRecordRepository.FindPOCO(new { yearIds, groupIds = myItemIds }, keepCon: false).ToList());
+                    records.AddRange(depRecordRepository.FindPOCO(new { YearId = yearIds, DepreciationGroupId = myItemIds }, keepCon: false).ToList());
 
                     itemsRemaining -= loop;
 
@@ -166,7 +166,7 @@ namespace Melrivex.Common
             }
             else
             {
-                records = depRecordRepository.FindPOCO(new { yearIds, groupIds }, keepCon: false).ToList();
+                records = depRecordRepository.FindPOCO(new { YearId = yearIds, DepreciationGroupId = groupIds }, keepCon: false).ToList();
             }
 
             return records;

@@ -47,8 +47,9 @@ namespace Melrivex.Common
         }
 
         /// <summary>
-        /// Drops blank rows (no name, no classification, nothing entered) and checks the rest
-        /// belong to the data set and pass their own validation.
+        /// Drops blank rows (no name, no classification, nothing entered; the screen's unset
+        /// distribution account row too) and checks the rest belong to the data set and pass their
+        /// own validation.
         /// </summary>
         public IEnumerable<DistributionRow> GetValidRows(int datasetId, IEnumerable<DistributionRow> rows)
         {
@@ -69,7 +70,7 @@ namespace Melrivex.Common
         private static bool IsBlank(DistributionRow row)
         {
             return string.IsNullOrEmpty(row.AccountName) && string.IsNullOrEmpty(row.ClassificationId)
-                && row.Balance == 0 && row.Percent == 0 && !row.IsDistributionAccount;
+                && row.Balance == 0 && row.Percent == 0;
         }
     }
 }

@@ -221,9 +221,9 @@ namespace Melrivex.Common
         }
 
         /// <summary>
-        /// The useDefaults value is ignored; this constructor only sets the default entity type id.
+        /// The autoAssign value is ignored; this constructor only sets the default entity type id.
         /// </summary>
-        public Entity(bool useDefaults)
+        public Entity(bool autoAssign)
         {
             this.EntityTypeId = 8;
         }

@@ -9,14 +9,13 @@ namespace Melrivex.Common
         }
 
         /// <summary>
-        /// Finds data sets through an anonymous object whose property is named ID, holding the
-        /// entity id.
+        /// Finds the data sets whose EntityId is the given entity id.
         /// </summary>
         public IEnumerable<DataSet> GetOwnedDataSets(int ID)
         {
             IEnumerable<DataSet> retval = new List<DataSet>();
 
-            retval = new DataSetsRepository().Find(new { ID }, false);
+            retval = new DataSetsRepository().Find(new { EntityId = ID }, false);
 
             return retval;
         }

@@ -266,7 +266,7 @@ namespace Melrivex.Common
                 throw new Exception("Dataset is not valid, unable to import movement journal. " + dataset.ValidationErrors());
             }
             var jrnlRepo = new JournalRepository();
-            var journals = jrnlRepo.Find(dataset.Id, false);
+            var journals = jrnlRepo.Find(new { DataSetsId = dataset.Id }, false);
             var jrnl = journals.FirstOrDefault(j => j.JournalType == journalType);
             if (jrnl == null) {
                 jrnl = new Journal(dataset, false)

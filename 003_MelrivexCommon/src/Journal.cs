@@ -472,8 +472,8 @@ namespace Melrivex.Common
         public override bool Update(Journal item, bool keepCon = false, System.Data.IDbTransaction transaction = null)
         {
             // Lines take the journal's dataset id before validation, so a line with a stale
-            // dataset id does not fail. OwnedLedgers must not be null here.
-            item.OwnedLedgers.ForEach(l => l.DataSetsId = item.DataSetsId);
+            // dataset id does not fail. A journal read without its lines (marking posted) has none.
+            item.OwnedLedgers?.ForEach(l => l.DataSetsId = item.DataSetsId);
 
             if (!item.IsValid())
             {

@@ -335,7 +335,7 @@ namespace Melrivex.Common
             return string.Empty;
         }
 
-        public static ReportColumn Create(int reportTemplateId, bool isData, string calculationType = null)
+        public static ReportColumn Create(int reportTemplateId, bool isData = true, string calculationType = null)
         {
             // Data columns may not carry a calculation type, and any type given must be one of the
             // three the CalculationType setter recognises.

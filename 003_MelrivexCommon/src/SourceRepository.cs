@@ -24,8 +24,8 @@ namespace Melrivex.Common
         public override bool Save(Source item, bool keepCon = false, IDbTransaction transaction = null)
         {
 
-            //reset the myobServer field for Non Cloud Enabled Types
-            if (item.IsMYOBCloud == false)
+            //reset the myobServer field for cloud files, which only a local AccountRight server uses
+            if (item.IsMYOBCloud == true)
             { item.MyobServer = null; }
 
             return base.Save(item, keepCon, transaction);

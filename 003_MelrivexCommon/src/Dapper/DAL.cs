@@ -105,8 +105,10 @@ namespace Dapper
                         conditions.Add(p.Name + " is null");
                         continue;
                     }
-                    conditions.Add(value is IEnumerable && !(value is string) && !(value is byte[]) ? $"{p.Name} in @{p.Name}" : $"{p.Name} = @{p.Name}");
-                    parameters.Add(p.Name, value);
+                    // Nulls are left out of a list: "in" never matches them and Dapper refuses a leading null.
+                    var list = value is IEnumerable items && !(value is string) && !(value is byte[]) ? items.Cast<object>().Where(i => i != null).ToList() : null;
+                    conditions.Add(list != null ? $"{p.Name} in @{p.Name}" : $"{p.Name} = @{p.Name}");
+                    parameters.Add(p.Name, list ?? value);
                 }
             }
             if (conditions.Count > 0)

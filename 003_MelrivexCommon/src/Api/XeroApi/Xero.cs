@@ -23,7 +23,7 @@ namespace Melrivex.Common.Api.XeroApi
         private readonly ApiService _apiService;
         private const string Endpoint = "connections/xero/";
 
-        public override int SourceTypeId => 4;
+        public override int SourceTypeId => 3;
 
         public override string SourceTypeName=> "Xero";
 

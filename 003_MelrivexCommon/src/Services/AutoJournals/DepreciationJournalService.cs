@@ -153,7 +153,7 @@ namespace Melrivex.Common.Services.AutoJournals
 
         private Journal GetExistingDepreciationJournal()
         {
-            var journal = _journalRepository.Find(new { DataSetId = _dataset.Id, JournalType = JournalType.Depreciation}).FirstOrDefault();
+            var journal = _journalRepository.Find(new { DataSetsId = _dataset.Id, JournalType = JournalType.Depreciation}).FirstOrDefault();
             if (journal != null)
                 journal.DataSet = _dataset;
             return journal;

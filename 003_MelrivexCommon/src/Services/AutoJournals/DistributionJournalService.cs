@@ -150,7 +150,7 @@ namespace Melrivex.Common.Services.AutoJournals
         {
             var journal = _journalRepository.Find(new
             {
-                DataSetId = _dataset.Id,
+                DataSetsId = _dataset.Id,
                 JournalType = JournalType.Distribution
             }).FirstOrDefault();
 
