@@ -250,8 +250,13 @@ namespace Melrivex.Views.DistributionJournal
             _viewModel = viewModel;
         }
 
+        /// <summary>
+        /// The parameter is the row whose account was picked: its name and classification are
+        /// taken from the account its number names, as when the number is typed in.
+        /// </summary>
         public override void Execute(object parameter)
         {
+            _viewModel.JournalLinePropertyChanged(parameter, new System.ComponentModel.PropertyChangedEventArgs("DisplayAccountNo"));
         }
 
     }
