@@ -34,7 +34,7 @@ namespace ExcelAddin.Common
 
         public static EntityType GetEntityType(Excel.Workbook workbook)
         {
-            return new EntityTypeRepository().Find(new { Code = Utils.GetNamedRangeValue<string>("Cl_EntityType", workbook, true) }).FirstOrDefault()
+            return new EntityTypeRepository().Find(new { WorkpaperName = Utils.GetNamedRangeValue<string>("Cl_EntityType", workbook, true) }).FirstOrDefault()
                    ?? new EntityType();
         }
 

@@ -229,7 +229,7 @@ namespace ExcelAddin.Views
 			{
 				// Ledgers from exported journals are left out, while ledgers with no journal are
 				// kept. They are ordered by journal sort order, falling back to the journal id.
-				Ledgers = repo.Find(new { DataSetId = Dataset.Id, AccountNo = Line.OwnedAccounts.Select(a => a.AccountNo).ToArray() }, keepCon: false)
+				Ledgers = repo.Find(new { DataSetsId = Dataset.Id, AccountNo = Line.OwnedAccounts.Select(a => a.AccountNo).ToArray() }, keepCon: false)
 					.Where(l => l.Journal == null || l.Journal.IsExported == false)
 					.OrderBy(l => l.Journal?.SortOrder ?? l.JournalId);
 			}

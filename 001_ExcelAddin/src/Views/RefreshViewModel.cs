@@ -120,12 +120,10 @@ namespace ExcelAddin.Views
 
             var settings = new WorkpaperSettingsRepository(workbook).Read();
 
-            // The repository is created after the thread starts, so the worker may read
-            // datasetsRepository and DataSetId before they are set.
-            AttemptConnection(settings.FileConnectionString);
-
             datasetsRepository = new DataSetsRepository();
             DataSetId = settings.DataSetId;
+
+            AttemptConnection(settings.FileConnectionString);
 
             LoadCommand = new LoadCommand(this);
             LoadFromSourceCommand = new LoadFromSourceCommand(this);

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ExcelAddin.Common;
+using Melrivex.Common;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+using Import = Melrivex.Common.Import;
+using Reports = ExcelAddin.Common.Reports;
+
+namespace Melrivex.Tests
+{
+    /// <summary>
+    /// The add-in's refresh, settings, ledger, journal and asset import jobs against workbooks of the Excel stand-in.
+    /// Every step that reads a sheet's header row (Utils.GetColumnInfo) or writes a named cell (Utils.UpdateRange)
+    /// ends in Marshal.ReleaseComObject, which Mono refuses for objects that are not COM objects; the tests stop
+    /// before those steps and take the 003 calls the add-in makes next in its own order.
+    /// </summary>
+    public class WorkbookTests
+    {
+        // A workbook marked by the template's document property, each name on a cell of its first sheet holding the value.
+        static Excel.Workbook Workbook(string type, params (string name, object value)[] names)
+        {
+            var workbook = new Excel.ApplicationClass().Workbooks.Add();
+            object properties = workbook.CustomDocumentProperties;
+            ((Microsoft.Office.Core.DocumentProperties)properties).Add(type, false, null, true);
+            for (var i = 0; i < names.Length; i++)
+            {
+                var cell = workbook.ActiveSheet.Range["B" + (i + 1)];
+                workbook.Names.Add(names[i].name, cell);
+                cell.Value2 = names[i].value;
+            }
+            return workbook;
+        }
+
+        // An entity's dataset with an Excel source and a trial balance matched to the chart, as the import and Accounts tab leave it.
+        static DataSet TrialBalance(Entity entity, string end, decimal wages)
+        {
+            if (entity.Id == 0) new EntityRepository().Save(entity);
+            var source = new Source { Name = "TB " + end, TypeId = 1 };
+            new SourceRepository().Save(source);
+            var dataset = new DataSet(entity) { Name = "FY" + end.Substring(0, 4), PeriodStartDate = (int.Parse(end.Substring(0, 4)) - 1) + "-07-01", PeriodEndDate = end, Source = source };
+            new DataSetsRepository().Save(dataset);
+            Import.ImportLedgerIntoDatabase(new List<Ledger>
+            {
+                new Ledger { DataSetsId = dataset.Id, ClassificationId = "X", AccountName = "Wages", Balance = wages },
+                new Ledger { DataSetsId = dataset.Id, ClassificationId = "A", AccountName = "Cash at Bank", Balance = -wages },
+            });
+            new MatchingRuleRepository().ApplyMatching();
+            return new DataSetsRepository().FindById(dataset.Id);
+        }
+
+        // Workpapers.LoadDataBase: the settings, the entity type, then the workpaper lines of the data column.
+        static ReportLine WagesLine(Excel.Workbook workbook)
+        {
+            var settings = new WorkpaperSettingsRepository(workbook).Read();
+            var columns = new List<ReportColumn> { new ReportColumn { DataSetId = settings.DataSetId, Type = "Data", SortOrder = 1 } };
+            return new WorkpaperData(columns, Workpapers.GetEntityType(workbook), true).ReportLines.Single(l => l.Type == LineType.Line && l.AccountName == "Wages");
+        }
+
+        [Theory]
+        [InlineData(true, 6)]
+        [InlineData(true, 1)]
+        [InlineData(false, 6)]
+        public void EntityTypeIsFoundByTheNameTheWorkbookHolds(bool workpaper, int entityTypeId)
+        {
+            using (new ClientFile())
+            {
+                // Workpapers.UpdateEntity writes the type's WorkpaperName into Cl_EntityType; a report holds its Name.
+                var type = new EntityTypeRepository().FindById(entityTypeId);
+                var found = workpaper
+                    ? Workpapers.GetEntityType(Workbook("Rep_Workpaper", ("Cl_EntityType", type.WorkpaperName)))
+                    : Reports.GetEntityType(Workbook("Rep_Report", ("EntityType", type.Name)));
+                Assert.Equal(entityTypeId, found.Id);
+            }
+        }
+
+        [Fact]
+        public void WorkpaperRefreshBuildsTheTrialBalanceOfTheDatasetItsSettingsName()
+        {
+            using (var file = new ClientFile())
+            {
+                var dataset = TrialBalance(new Entity(true) { Name = "Acme Super Fund", EntityTypeId = 6 }, "2024-06-30", 600m);
+                var workbook = Workbook("Rep_Workpaper", ("Setting_FileConnectionString", file.Path), ("Setting_DataSetId", dataset.Id), ("Cl_EntityType", "SMSF"));
+                var index = workbook.Worksheets.Add();
+                index.Name = "Index";
+                workbook.Names.Add("TrialBalance", "=Index!$A$5:$L$10");
+
+                // The block goes one row below the area's header, two rows shorter than the named range.
+                Assert.Equal("$A$6:$L$9", Workpapers.GetTrialBalance(workbook).get_Address());
+                Assert.Equal(600m, WagesLine(workbook).Balances[0]);
+            }
+        }
+
+        [Fact]
+        public void ConnectionSettingsAreReadFromTheWorkbooksNamesForItsOwnType()
+        {
+            var workpaper = Workbook("Rep_Workpaper", ("Setting_FileConnectionString", "C:\\Clients\\Acme.rep"), ("Setting_EntityId", 3),
+                ("Setting_DataSetId", 7), ("Setting_CompareDataSetId", 5), ("Setting_ShowVariance", true));
+            var settings = new WorkpaperSettingsRepository(workpaper).Read();
+            Assert.Equal(("C:\\Clients\\Acme.rep", 3, 7, 5, true), (settings.FileConnectionString, settings.EntityId, settings.DataSetId, settings.CompareDataSetId, settings.ShowVariance));
+
+            var report = new ReportSettingsRepository(Workbook("Rep_Report", ("Setting_UseTradingAccounts", true), ("Setting_Version", "1.2"))).Read();
+            Assert.Equal((true, new Version(1, 2)), (report.UseTradingAccounts, report.Version));
+
+            // EditExcelSettings opens the settings window of the workbook's own type only.
+            Assert.Throws<Exception>(() => new ReportSettingsRepository(workpaper).Read());
+        }
+
+        [Theory]
+        [InlineData(false, 600)]
+        [InlineData(true, 450)]
+        public void LedgerIsShownForABalanceOrComparativeCell(bool comparative, int balance)
+        {
+            using (var file = new ClientFile())
+            {
+                var entity = new Entity(true) { Name = "Acme Pty Ltd", EntityTypeId = 1 };
+                var prior = TrialBalance(entity, "2023-06-30", 450m);
+                var current = TrialBalance(entity, "2024-06-30", 600m);
+                var workbook = Workbook("Rep_Workpaper", ("Setting_FileConnectionString", file.Path), ("Setting_DataSetId", current.Id),
+                    ("Setting_CompareDataSetId", prior.Id), ("Cl_EntityType", "Company"));
+                // ShowLedger reads the SortId of the cell's row, which the refresh wrote as the line's reference.
+                var sortingId = int.Parse(WagesLine(workbook).ExcelReference);
+
+                // LedgerViewModel.Load and RefreshLedgers (the view model holds a MetroWindow, which Mono cannot load here).
+                var settings = new WorkpaperSettingsRepository(workbook).Read();
+                Database.Setup(settings.FileConnectionString);
+                Assert.True(Database.IsActive);
+                Database.CloseOpenConnection();
+                var line = new LineRepository().FindById(new SortingRepository().FindById(sortingId).LineId.Value);
+                var dataset = new DataSetsRepository().FindById(comparative ? settings.CompareDataSetId : settings.DataSetId);
+                Assert.False(Import.GetImportRepository(dataset).CanImportAccountLedger());
+                var repo = new LedgerRepository();
+                var ledgers = repo.Find(new { DataSetsId = dataset.Id, AccountNo = line.OwnedAccounts.Select(a => a.AccountNo).ToArray() })
+                    .Where(l => l.Journal == null || l.Journal.IsExported == false);
+                repo.AttachAllRelatedObjects(ledgers);
+
+                var shown = ledgers.Where(l => l.Account?.LineId == line.Id).Single();
+                Assert.Equal(("Wages", (decimal)balance), (shown.AccountName, shown.Debit));
+            }
+        }
+
+        [Fact]
+        public void JournalWithBlankEditorLinesIsSavedWithOnlyItsFilledLines()
+        {
+            using (new ClientFile())
+            {
+                var dataset = TrialBalance(new Entity(true) { Name = "Acme Pty Ltd" }, "2024-06-30", 600m);
+                // The add-in's AddJournalCommand, then AddJournalLineCommand: five lines linked to nothing yet.
+                var journal = new Journal(dataset, true) { Memo = "Accrued wages", OwnedLedgers = new System.Collections.ObjectModel.ObservableCollection<EditableLedger>() };
+                journal.BeginEdit();
+                for (var x = 1; x <= 5; x++) journal.OwnedLedgers.Add(new EditableLedger());
+                var lines = journal.OwnedLedgers;
+                (lines[0].ClassificationId, lines[0].AccountName, lines[0].DisplayAccountNo, lines[0].Debit) = ("X", "Wages", "6-1000", 150m);
+                (lines[1].ClassificationId, lines[1].AccountName, lines[1].DisplayAccountNo, lines[1].Credit) = ("L", "Accrued wages", "2-1000", 150m);
+
+                // SaveJournalCommand: CanExecute, then Save and EndEdit.
+                Assert.True(journal.IsValid(true));
+                Assert.True(new JournalRepository().Save(journal));
+                journal.EndEdit();
+
+                var saved = new JournalRepository().Find(new { DataSetsId = dataset.Id }).Single();
+                Assert.Equal(("JN1", "Accrued wages"), (saved.JournalNo, saved.Memo));
+                var stored = saved.AttachOwnedLedgers();
+                Assert.Equal(new[] { -150m, 150m }, stored.Select(l => l.Balance).OrderBy(b => b));
+                Assert.All(stored, l => Assert.Equal(dataset.Id, l.DataSetsId));
+            }
+        }
+
+        [Fact]
+        public void AssetRowsAreImportedIntoTheEntityAndYearChosenInTheImportWindow()
+        {
+            using (new ClientFile())
+            {
+                var entity = new Entity(true) { Name = "Acme Pty Ltd" };
+                new EntityRepository().Save(entity);
+                var dates = new FYDates(new DateTime(2024, 1, 1));
+                var year = new DepreciationYear(entity) { Year = 2024, TaxYear = 2024, StartDate_DateTime = dates.currentFYStart, EndDate_DateTime = dates.currentFYEnd };
+                Assert.True(new DepreciationYearRepository().Save(year));
+
+                // Rows as AssetImport.ReadAssets fills them from the sheet, tied to their import as AssetImportViewModel does;
+                // the entity and year are those picked in the window, then ImportCommand runs the import.
+                var import = new Melrivex.Common.AssetImport { Entity = new EntityRepository().ReadAll().Single(), Year = new DepreciationYearRepository().ReadAll(entity.Id).Single() };
+                import.AssetImportRecords = new List<AssetImportRecord>
+                {
+                    new AssetImportRecord(import) { AssetGroup = "Plant", AssetName = "Forklift", AcquisitionDate = new DateTime(2023, 10, 1), TaxCost = 20000m, TaxRate = 20m, TaxMethod = "PC", AccCost = 20000m, AccRate = 20m, AccMethod = "PC" },
+                    new AssetImportRecord(import) { AssetGroup = "Plant", AssetName = "Compressor", AcquisitionDate = new DateTime(2020, 7, 1), TaxCost = 5000m, TaxOWDV = 2000m, TaxRate = 25m, TaxMethod = "DV", AccCost = 5000m, AccOWDV = 2000m, AccRate = 25m, AccMethod = "DV" },
+                };
+                var log = new AssetImportRepository().ImportAssets(import, null);
+
+                Assert.Contains("Imported Forklift", log);
+                var group = new AssetGroupRepository().Find(new { EntityId = entity.Id }).Single();
+                Assert.Equal("Plant", group.Name);
+                Assert.Equal(new[] { "Compressor", "Forklift" }, new AssetRepository().Find(new { AssetGroupId = group.Id }).Select(a => a.Name).OrderBy(n => n));
+            }
+        }
+    }
+}
