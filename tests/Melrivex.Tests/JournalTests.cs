@@ -55,6 +55,24 @@ namespace Melrivex.Tests
             }
         }
 
+        [Fact]
+        public void AddInJournalFromAnImportIsNumberedNextAndSavedWithoutItsEmptyLines()
+        {
+            using (new ClientFile())
+            {
+                var dataset = NewDataSet();
+                new JournalRepository().Save(new Journal(dataset) { JournalNo = "JN7", Memo = "Earlier", OwnedLedgers = new ObservableCollection<EditableLedger>() });
+
+                // The add-in's ConvertToJournalCommand, then its journal screen's SaveJournalCommand.
+                var journal = new Journal(dataset, true) { OwnedLedgers = new ObservableCollection<EditableLedger> { Line(dataset, "6-1000", "Wages", "X", 150m), Line(dataset, "6-1100", "Super", "X", 0m), Line(dataset, "2-1000", "Accrued wages", "L", -150m) } };
+                journal.Memo = "Imported adjustments";
+                Assert.True(new JournalRepository().Save(journal));
+
+                Assert.Equal("JN8", journal.JournalNo);
+                Assert.Equal(new[] { "6-1000", "2-1000" }, new EditableLedgerRepository().Find(new { JournalId = journal.Id }).Select(l => l.DisplayAccountNo));
+            }
+        }
+
         [Theory]
         [InlineData(-100, "2023-06-30", "out of balance")]
         [InlineData(-150, "2023-07-01", "after the end date")]
@@ -117,6 +135,15 @@ namespace Melrivex.Tests
             return group;
         }
 
+        static DepreciationJournalRow[] DepreciationRows(DataSet dataset, AssetGroup group)
+        {
+            return new[]
+            {
+                new DepreciationJournalRow(dataset.Id, group.Id, DepreciationRowType.Depreciation) { AccountName = "Depreciation", ClassificationId = "X", DisplayAccountNo = "6-2000" },
+                new DepreciationJournalRow(dataset.Id, group.Id, DepreciationRowType.AccumulatedDepreciation) { AccountName = "Accumulated depreciation", ClassificationId = "A", DisplayAccountNo = "1-2100" },
+            };
+        }
+
         [Fact]
         public void DepreciationJournalIsBuiltFromTheYearsDepreciation()
         {
@@ -125,12 +152,7 @@ namespace Melrivex.Tests
                 var dataset = NewDataSet();
                 var group = DepreciatedAssetGroup(dataset);
                 // DepreciationJournalViewModel's rows, then SaveCommand and PreviewCommand.
-                var rows = new[]
-                {
-                    new DepreciationJournalRow(dataset.Id, group.Id, DepreciationRowType.Depreciation) { AccountName = "Depreciation", ClassificationId = "X", DisplayAccountNo = "6-2000" },
-                    new DepreciationJournalRow(dataset.Id, group.Id, DepreciationRowType.AccumulatedDepreciation) { AccountName = "Accumulated depreciation", ClassificationId = "A", DisplayAccountNo = "1-2100" },
-                };
-                new DepreciationJournalRowRepository().UpdateForDataSet(dataset.Id, rows);
+                new DepreciationJournalRowRepository().UpdateForDataSet(dataset.Id, DepreciationRows(dataset, group));
                 var saved = new DepreciationJournalRowRepository().FindForDataSet(dataset.Id).ToList();
                 Assert.Equal(2, saved.Count);
 
@@ -209,11 +231,7 @@ namespace Melrivex.Tests
                 ImportProfit(dataset);
                 var group = DepreciatedAssetGroup(dataset);
                 new DistributionRowRepository().UpdateForDataSet(dataset.Id, DistributionRows(dataset));
-                new DepreciationJournalRowRepository().UpdateForDataSet(dataset.Id, new[]
-                {
-                    new DepreciationJournalRow(dataset.Id, group.Id, DepreciationRowType.Depreciation) { AccountName = "Depreciation", ClassificationId = "X", DisplayAccountNo = "6-2000" },
-                    new DepreciationJournalRow(dataset.Id, group.Id, DepreciationRowType.AccumulatedDepreciation) { AccountName = "Accumulated depreciation", ClassificationId = "A", DisplayAccountNo = "1-2100" },
-                });
+                new DepreciationJournalRowRepository().UpdateForDataSet(dataset.Id, DepreciationRows(dataset, group));
 
                 // ProcessAutoJournalsCommand, run twice: the second run replaces the system journals.
                 new Common.Services.AutoJournals.AutoJournalService(dataset).Execute();
