@@ -92,7 +92,7 @@ namespace Melrivex.Tests
         [Fact]
         public void AssetGroupsAreAddedEditedReorderedAndDeletedWithTheirAssets()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 AddYear(entity, 2022);
@@ -127,7 +127,7 @@ namespace Melrivex.Tests
         public void AssetWithAnAdditionIsDepreciatedByItsMethodAsYearsAreAddedAndDeleted(DepreciationMethod method, double rate, DepreciationPool pool,
             int depr2022, int closing2022, int depr2023, int closing2023)
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 AddYear(entity, 2022);
@@ -153,7 +153,7 @@ namespace Melrivex.Tests
         [Fact]
         public void EditedAssetIsDepreciatedToItsDisposalDateAndTheRestBalanced()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 AddYear(entity, 2022);
@@ -182,7 +182,7 @@ namespace Melrivex.Tests
         [Fact]
         public void RecalculatingAnEntityRewritesOnlyItsOwnAssets()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var assets = new[] { "First Pty Ltd", "Second Pty Ltd" }.Select(name =>
                 {
@@ -204,7 +204,7 @@ namespace Melrivex.Tests
         [Fact]
         public void PoolIsWrittenOffAndReset()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 var year2022 = AddYear(entity, 2022);
@@ -243,7 +243,7 @@ namespace Melrivex.Tests
         [InlineData(2023, DepreciationMethod.PrimeCost, 1496, 2551)] // prime cost, then the pool's 30% on 8504
         public void AssetsAreAllocatedToAPoolFromTheYearChosen(int allocatedIn, DepreciationMethod method2022, int depr2022, int depr2023)
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 var years = new[] { AddYear(entity, 2022), AddYear(entity, 2023) };
@@ -280,7 +280,7 @@ namespace Melrivex.Tests
         [InlineData(DepreciationReportType.PoolingAccounting, "Pooling Report - Accounting", 8, 5, 600, "General Pool|Desk|Total General Pool||Grand Total")]
         public void DepreciationReportIsExportedWithItsRows(DepreciationReportType type, string title, int columns, int deprColumn, int totalDepr, string names)
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 var year = AddYear(entity, 2022);
@@ -303,7 +303,7 @@ namespace Melrivex.Tests
         [Fact]
         public void AssetsAreImportedFromTheTemplateRows()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 AddYear(entity, 2022);

@@ -15,29 +15,6 @@ namespace Melrivex.Tests
     /// A ClientFile whose connections enforce foreign keys, as with the e_sqlite3 library System.Data.SQLite loads: the
     /// provider sends PRAGMA foreign_keys only to turn them off, and the system libsqlite3 the tests load has them off.
     /// </summary>
-    internal sealed class ClientFileWithForeignKeys : IDisposable
-    {
-        private readonly ClientFile file;
-
-        public ClientFileWithForeignKeys()
-        {
-            SQLiteConnection.Changed += Opened;
-            file = new ClientFile();
-        }
-
-        private static void Opened(object sender, ConnectionEventArgs e)
-        {
-            if (e.EventType == SQLiteConnectionEventType.Opened)
-                using (var command = ((SQLiteConnection)sender).CreateCommand()) { command.CommandText = "PRAGMA foreign_keys = ON"; command.ExecuteNonQuery(); }
-        }
-
-        public void Dispose()
-        {
-            file.Dispose();
-            SQLiteConnection.Changed -= Opened;
-        }
-    }
-
     public class ClientDataTests
     {
         internal static Entity AddEntity(string name)
@@ -89,7 +66,7 @@ namespace Melrivex.Tests
         [Fact]
         public void EntitiesAreAddedReorderedAndDeletedWithTheirDataSets()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var repo = new EntityRepository();
                 var first = AddEntity("First Pty Ltd");
@@ -116,7 +93,7 @@ namespace Melrivex.Tests
         [Fact]
         public void DataSetIsAddedEditedAndDeletedWithItsRows()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = AddEntity("Clearwater Pty Ltd");
                 var dataset = new DataSet(entity) { Name = "FY2024" };
@@ -140,7 +117,7 @@ namespace Melrivex.Tests
         [Fact]
         public void SourceIsSavedItsUnusedAccountsPurgedAndItIsDeletedOnlyWhenNoDataSetUsesIt()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var source = AddMyobSource();
                 Assert.Equal("MYOB AccountRight Live", source.SourceType.Name);
@@ -169,7 +146,7 @@ namespace Melrivex.Tests
         [Fact]
         public void MyobImportWritesTheDataSetsLedgerAndAccounts()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var source = AddMyobSource();
                 var dataset = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: source);
@@ -198,7 +175,7 @@ namespace Melrivex.Tests
         [Fact]
         public void AccountBalanceIsReviewedAndItsLedgerDownloadedFromTheSource()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var dataset = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: AddMyobSource());
                 LoadData(dataset);
@@ -226,7 +203,7 @@ namespace Melrivex.Tests
         [Fact]
         public void AccountsAreClassifiedByDroppingOnAHeaderAndCombiningLines()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var dataset = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: AddMyobSource());
                 LoadData(dataset);
@@ -250,7 +227,7 @@ namespace Melrivex.Tests
         [Fact]
         public void MatchingRulesAllocateLinesAndTheLastMatchingRuleWins()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var dataset = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: AddMyobSource());
                 LoadData(dataset);
@@ -277,7 +254,7 @@ namespace Melrivex.Tests
         [Fact]
         public void RollOverCarriesBalanceSheetLinesAndFoldsProfitIntoRetainedEarnings()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var entity = AddEntity("Clearwater Pty Ltd");
                 var source = AddMyobSource();
@@ -301,7 +278,7 @@ namespace Melrivex.Tests
         [Fact]
         public void ConsolidatedDataSetShowsItsChildrensBalances()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var source = AddMyobSource();
                 var child = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: source);
@@ -324,7 +301,7 @@ namespace Melrivex.Tests
         [Fact]
         public void DivisionsAreAddedReorderedAndDeletedClearingTheirAccounts()
         {
-            using (new ClientFileWithForeignKeys())
+            using (new ClientFile())
             {
                 var repo = new DivisionRepository();
                 var retail = new Division { Code = "R", Name = "Retail" };
