@@ -20,8 +20,9 @@ namespace Melrivex.Common
         Blank,
         [Description("Header")]
         Header = COA,
-        [Description("Header")]
-        RegularHeader = COA,
+        // A line heads the accounts it owns; divisions are set on it (Matching).
+        [Description("Account")]
+        RegularHeader = Line,
         [Description("Account")]
         A = Line,
         Totalizer = Total,
