@@ -55,24 +55,6 @@ namespace Melrivex.Tests
             }
         }
 
-        [Fact]
-        public void AddInJournalFromAnImportIsNumberedNextAndSavedWithoutItsEmptyLines()
-        {
-            using (new ClientFile())
-            {
-                var dataset = NewDataSet();
-                new JournalRepository().Save(new Journal(dataset) { JournalNo = "JN7", Memo = "Earlier", OwnedLedgers = new ObservableCollection<EditableLedger>() });
-
-                // The add-in's ConvertToJournalCommand, then its journal screen's SaveJournalCommand.
-                var journal = new Journal(dataset, true) { OwnedLedgers = new ObservableCollection<EditableLedger> { Line(dataset, "6-1000", "Wages", "X", 150m), Line(dataset, "6-1100", "Super", "X", 0m), Line(dataset, "2-1000", "Accrued wages", "L", -150m) } };
-                journal.Memo = "Imported adjustments";
-                Assert.True(new JournalRepository().Save(journal));
-
-                Assert.Equal("JN8", journal.JournalNo);
-                Assert.Equal(new[] { "6-1000", "2-1000" }, new EditableLedgerRepository().Find(new { JournalId = journal.Id }).Select(l => l.DisplayAccountNo));
-            }
-        }
-
         [Theory]
         [InlineData(-100, "2023-06-30", "out of balance")]
         [InlineData(-150, "2023-07-01", "after the end date")]

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using ExcelAddin.Common;
+using ExcelAddin.Views;
 using Melrivex.Common;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -14,7 +18,7 @@ namespace Melrivex.Tests
     /// The add-in's refresh, settings, ledger, journal and asset import jobs against workbooks of the Excel stand-in.
     /// Every step that reads a sheet's header row (Utils.GetColumnInfo) or writes a named cell (Utils.UpdateRange)
     /// ends in Marshal.ReleaseComObject, which Mono refuses for objects that are not COM objects; the tests stop
-    /// before those steps and take the 003 calls the add-in makes next in its own order.
+    /// before those steps and go on through the view models the add-in opens next, with no window.
     /// </summary>
     public class WorkbookTests
     {
@@ -110,7 +114,7 @@ namespace Melrivex.Tests
         [Theory]
         [InlineData(false, 600)]
         [InlineData(true, 450)]
-        public void LedgerIsShownForABalanceOrComparativeCell(bool comparative, int balance)
+        public async Task LedgerIsShownForABalanceOrComparativeCell(bool comparative, int balance)
         {
             using (var file = new ClientFile())
             {
@@ -120,23 +124,79 @@ namespace Melrivex.Tests
                 var workbook = Workbook("Rep_Workpaper", ("Setting_FileConnectionString", file.Path), ("Setting_DataSetId", current.Id),
                     ("Setting_CompareDataSetId", prior.Id), ("Cl_EntityType", "Company"));
                 // ShowLedger reads the SortId of the cell's row, which the refresh wrote as the line's reference.
-                var sortingId = int.Parse(WagesLine(workbook).ExcelReference);
+                var ledger = new LedgerViewModel(workbook, int.Parse(WagesLine(workbook).ExcelReference), comparative);
+                await ledger.Load();
 
-                // LedgerViewModel.Load and RefreshLedgers (the view model holds a MetroWindow, which Mono cannot load here).
-                var settings = new WorkpaperSettingsRepository(workbook).Read();
-                Database.Setup(settings.FileConnectionString);
-                Assert.True(Database.IsActive);
-                Database.CloseOpenConnection();
-                var line = new LineRepository().FindById(new SortingRepository().FindById(sortingId).LineId.Value);
-                var dataset = new DataSetsRepository().FindById(comparative ? settings.CompareDataSetId : settings.DataSetId);
-                Assert.False(Import.GetImportRepository(dataset).CanImportAccountLedger());
-                var repo = new LedgerRepository();
-                var ledgers = repo.Find(new { DataSetsId = dataset.Id, AccountNo = line.OwnedAccounts.Select(a => a.AccountNo).ToArray() })
-                    .Where(l => l.Journal == null || l.Journal.IsExported == false);
-                repo.AttachAllRelatedObjects(ledgers);
-
-                var shown = ledgers.Where(l => l.Account?.LineId == line.Id).Single();
+                Assert.True(ledger.IsConnected);
+                var shown = ledger.Ledgers.Single();
                 Assert.Equal(("Wages", (decimal)balance), (shown.AccountName, shown.Debit));
+            }
+        }
+
+        [Fact]
+        public async Task AssetRowsAreImportedIntoTheEntityAndYearPickedInTheImportWindow()
+        {
+            using (new ClientFile())
+            {
+                var entity = new Entity(true) { Name = "Acme Pty Ltd" };
+                new EntityRepository().Save(entity);
+                var dates = new FYDates(new DateTime(2024, 1, 1));
+                Assert.True(new DepreciationYearRepository().Save(new DepreciationYear(entity) { Year = 2024, TaxYear = 2024, StartDate_DateTime = dates.currentFYStart, EndDate_DateTime = dates.currentFYEnd }));
+                var records = new List<AssetImportRecord>
+                {
+                    new AssetImportRecord { AssetGroup = "Plant", AssetName = "Forklift", AcquisitionDate = new DateTime(2023, 7, 1), TaxCost = 20000m, TaxRate = 0.2m, TaxMethod = "PC" },
+                    new AssetImportRecord { AssetGroup = "Plant", AssetName = "Compressor", AcquisitionDate = new DateTime(2020, 7, 1), TaxCost = 5000m, TaxOWDV = 2000m, TaxRate = 0.25m, TaxMethod = "DV" },
+                    new AssetImportRecord { AssetGroup = "Plant", AssetName = "Ladder", TaxCost = 100m, TaxMethod = "PC" },
+                };
+
+                // AssetImport.AssetImportRun opens the window on the rows; it connects to the file last opened.
+                var view = new AssetImportViewModel(records, null);
+                Assert.True(SpinWait.SpinUntil(() => view.IsConnected, 10000));
+                view.AssetImport.Entity = view.Entities.Single();
+                view.AssetImport.Year = view.Years.Single();
+                view.AssetImport.IdenticalTaxAndAccounting = true;
+                var logged = new TaskCompletionSource<bool>();
+                view.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(view.Log)) logged.TrySetResult(true); };
+                Assert.True(view.ImportCommand.CanExecute(null));
+                view.ImportCommand.Execute(null);
+                await Task.WhenAny(logged.Task, Task.Delay(10000));
+
+                Assert.StartsWith("Successfully imported 2 asset/s", view.Log);
+                Assert.Contains("Failed to import Ladder", view.Log);
+                // The forklift from cost: 20000 x 20% for the full year; the compressor from its opening value: 2000 x 25%.
+                var group = new AssetGroupRepository().Find(new { EntityId = entity.Id }).Single();
+                Assert.Equal("Plant", group.Name);
+                Assert.Equal(new[] { "Compressor 500 1500", "Forklift 4000 16000" }, new AssetRepository().Find(new { AssetGroupId = group.Id }).OrderBy(a => a.Name)
+                    .Select(a => a.Accounting.DepreciationRecords.Single()).Select(r => $"{r.DepreciationGroup.Asset.Name} {r.Depreciation} {r.ClosingCarryingAmount}"));
+            }
+        }
+
+        [Fact]
+        public void JournalFromAnImportIsNumberedNextAndSavedWithoutItsEmptyLines()
+        {
+            using (new ClientFile())
+            {
+                var dataset = TrialBalance(new Entity(true) { Name = "Acme Pty Ltd" }, "2024-06-30", 600m);
+                new JournalRepository().Save(new Journal(dataset) { JournalNo = "JN2", Memo = "Earlier", OwnedLedgers = new ObservableCollection<EditableLedger>() });
+
+                // ConvertToJournalCommand: the import's ledgers on the selected dataset, opened in the journal screen.
+                var lines = new ObservableCollection<EditableLedger>
+                {
+                    new EditableLedger { AccountName = "Wages", DisplayAccountNo = "6-1000", ClassificationId = "X", Balance = 200m },
+                    new EditableLedger { AccountName = "Super", DisplayAccountNo = "6-1100", ClassificationId = "X", Balance = 0m },
+                    new EditableLedger { AccountName = "Accrued wages", DisplayAccountNo = "2-1000", ClassificationId = "L", Balance = -200m },
+                };
+                var journal = new Journal(dataset, true) { OwnedLedgers = lines };
+                journal.OwnedLedgers.ForEach(l => l.DataSetsId = dataset.Id);
+                var screen = new JournalViewModel(journal, null);
+                journal.Memo = "Imported adjustments";
+                // Save, EndEdit, then Close of the window: with none here that last step fails and is only reported.
+                Assert.True(screen.SaveJournalCommand.CanExecute(null));
+                screen.SaveJournalCommand.Execute(null);
+
+                var saved = new JournalRepository().Find(new { DataSetsId = dataset.Id }).Single(j => j.Id == journal.Id);
+                Assert.Equal(("JN3", "Imported adjustments"), (saved.JournalNo, saved.Memo));
+                Assert.Equal(new[] { "6-1000", "2-1000" }, new EditableLedgerRepository().Find(new { JournalId = journal.Id }).Select(l => l.DisplayAccountNo));
             }
         }
     }

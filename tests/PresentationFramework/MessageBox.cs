@@ -14,5 +14,16 @@ namespace System.Windows
             Console.Error.WriteLine("MessageBox: " + messageBoxText);
             return MessageBoxResult.OK;
         }
+
+        // The MahApps stand-in's ShowMessageAsync, which the add-in's view models call with or without a window.
+        public static MessageBoxResult Show(string messageBoxText, string caption, MessageBoxButton button)
+        {
+            return Show(caption + ": " + messageBoxText);
+        }
+
+        public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button)
+        {
+            return Show(messageBoxText, caption, button);
+        }
     }
 }
