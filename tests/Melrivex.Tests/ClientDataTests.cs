@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -11,10 +10,6 @@ using Xunit;
 
 namespace Melrivex.Tests
 {
-    /// <summary>
-    /// A ClientFile whose connections enforce foreign keys, as with the e_sqlite3 library System.Data.SQLite loads: the
-    /// provider sends PRAGMA foreign_keys only to turn them off, and the system libsqlite3 the tests load has them off.
-    /// </summary>
     public class ClientDataTests
     {
         internal static Entity AddEntity(string name)
@@ -87,6 +82,30 @@ namespace Melrivex.Tests
                 Assert.True(repo.Delete(first));
                 Assert.Equal(new[] { ds2.Id }, new DataSetsRepository().ReadAll().Select(d => d.Id));
                 Assert.Equal(new[] { 1, 2 }, repo.ReadAll().OrderBy(e => e.SortOrder).Select(e => e.SortOrder));
+            }
+        }
+
+        [Fact]
+        public void ContactsOfAnEntityAreSavedFoundAndDeletedWithTheRestRenumbered()
+        {
+            using (new ClientFile())
+            {
+                var entity = AddEntity("Contacts Pty Ltd");
+                var repo = new ContactRepository();
+                // AddContactCommand, then the view model saves each valid contact as the selection moves off it.
+                var first = new Contact(entity) { FirstName = "Ann", LastName = "Lee", IsSigning = true };
+                var second = new Contact(entity) { FirstName = "Bob", LastName = "Ng" };
+                Assert.False(new Contact(entity).IsValid());
+                Assert.True(repo.Save(first));
+                Assert.True(repo.Save(second));
+                Assert.Equal(new[] { "Lee", "Ng" }, repo.Find(entity, ContactType.Responsible).OrderBy(c => c.SortOrder).Select(c => c.LastName));
+
+                // DeleteContactCommand
+                repo.Delete(first);
+
+                var left = repo.Find(entity, ContactType.Responsible).Single();
+                Assert.Equal(("Ng", 1), (left.LastName, left.SortOrder));
+                Assert.Throws<Exception>(() => repo.Find(entity, ContactType.Unspecified));
             }
         }
 
