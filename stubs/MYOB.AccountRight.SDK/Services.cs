@@ -36,16 +36,29 @@ namespace MYOB.AccountRight.SDK.Services
 
 namespace MYOB.AccountRight.SDK.Services.GeneralLedger
 {
+    using System.Collections.Generic;
     using MYOB.AccountRight.SDK.Contracts.Version2;
     using MYOB.AccountRight.SDK.Contracts.Version2.GeneralLedger;
 
-    public class AccountService
+    // Each company-file service reads its own list of the company file, filtered and paged by the query.
+    public abstract class RangeService<T>
     {
-        private readonly IApiConfiguration _config;
-        public AccountService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) { _config = config; }
+        protected readonly IApiConfiguration _config;
+        private readonly Func<CompanyFileData, List<T>> _set;
 
-        public Task<PagedCollection<Account>> GetRangeAsync(CompanyFile cf, string queryString, ICompanyFileCredentials credentials, CancellationToken? cancellationToken) =>
-            Task.Run(() => CompanyFileStore.Range(_config, cf, queryString, cancellationToken, d => d.Accounts));
+        internal RangeService(IApiConfiguration config, Func<CompanyFileData, List<T>> set)
+        {
+            _config = config;
+            _set = set;
+        }
+
+        public Task<PagedCollection<T>> GetRangeAsync(CompanyFile cf, string queryString, ICompanyFileCredentials credentials, CancellationToken? cancellationToken) =>
+            Task.Run(() => CompanyFileStore.Range(_config, cf, queryString, cancellationToken, _set));
+    }
+
+    public class AccountService : RangeService<Account>
+    {
+        public AccountService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) : base(config, d => d.Accounts) { }
 
         public void Insert(CompanyFile cf, Account entity, ICompanyFileCredentials credentials)
         {
@@ -58,40 +71,24 @@ namespace MYOB.AccountRight.SDK.Services.GeneralLedger
         }
     }
 
-    public class AccountRegisterService
+    public class AccountRegisterService : RangeService<AccountRegister>
     {
-        private readonly IApiConfiguration _config;
-        public AccountRegisterService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) { _config = config; }
-
-        public Task<PagedCollection<AccountRegister>> GetRangeAsync(CompanyFile cf, string queryString, ICompanyFileCredentials credentials, CancellationToken? cancellationToken) =>
-            Task.Run(() => CompanyFileStore.Range(_config, cf, queryString, cancellationToken, d => d.AccountRegisters));
+        public AccountRegisterService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) : base(config, d => d.AccountRegisters) { }
     }
 
-    public class LinkedAccountService
+    public class LinkedAccountService : RangeService<LinkedAccount>
     {
-        private readonly IApiConfiguration _config;
-        public LinkedAccountService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) { _config = config; }
-
-        public Task<PagedCollection<LinkedAccount>> GetRangeAsync(CompanyFile cf, string queryString, ICompanyFileCredentials credentials, CancellationToken? cancellationToken) =>
-            Task.Run(() => CompanyFileStore.Range(_config, cf, queryString, cancellationToken, d => d.LinkedAccounts));
+        public LinkedAccountService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) : base(config, d => d.LinkedAccounts) { }
     }
 
-    public class TaxCodeService
+    public class TaxCodeService : RangeService<TaxCode>
     {
-        private readonly IApiConfiguration _config;
-        public TaxCodeService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) { _config = config; }
-
-        public Task<PagedCollection<TaxCode>> GetRangeAsync(CompanyFile cf, string queryString, ICompanyFileCredentials credentials, CancellationToken? cancellationToken) =>
-            Task.Run(() => CompanyFileStore.Range(_config, cf, queryString, cancellationToken, d => d.TaxCodes));
+        public TaxCodeService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) : base(config, d => d.TaxCodes) { }
     }
 
-    public class JournalTransactionService
+    public class JournalTransactionService : RangeService<JournalTransaction>
     {
-        private readonly IApiConfiguration _config;
-        public JournalTransactionService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) { _config = config; }
-
-        public Task<PagedCollection<JournalTransaction>> GetRangeAsync(CompanyFile cf, string queryString, ICompanyFileCredentials credentials, CancellationToken? cancellationToken) =>
-            Task.Run(() => CompanyFileStore.Range(_config, cf, queryString, cancellationToken, d => d.JournalTransactions));
+        public JournalTransactionService(IApiConfiguration config, IWebRequestFactory webRequestFactory, IOAuthKeyService keyService) : base(config, d => d.JournalTransactions) { }
     }
 
     public class GeneralJournalService
@@ -103,7 +100,7 @@ namespace MYOB.AccountRight.SDK.Services.GeneralLedger
         {
             CompanyFileStore.Change(_config, cf, d =>
             {
-                var lines = entity.Lines ?? new System.Collections.Generic.List<GeneralJournalLine>();
+                var lines = entity.Lines ?? new List<GeneralJournalLine>();
                 var unknown = lines.Where(l => l.Account == null || d.Accounts.All(a => a.UID != l.Account.UID)).ToList();
                 if (unknown.Any()) throw new ApiValidationException(unknown.Select(l => "Journal line account " + l.Account?.UID + " is not in the company file").ToArray());
                 decimal debits = lines.Where(l => !l.IsCredit).Sum(l => l.Amount), credits = lines.Where(l => l.IsCredit).Sum(l => l.Amount);
