@@ -171,14 +171,14 @@ namespace Melrivex.Views
         }
 
         /// <summary>
-        /// The columns the add-in reads back: writable properties of plain value types that are not
-        /// marked [Editable(false)].
+        /// The columns the add-in reads back (its Utils.IsEditable): writable properties of plain value
+        /// types that are DateTime or not marked [Editable(false)].
         /// </summary>
         private static IEnumerable<PropertyInfo> Columns(Type type)
         {
             return type.GetProperties().Where(p => p.CanWrite && p.GetIndexParameters().Length == 0
                 && IsPlain(Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType)
-                && p.GetCustomAttribute<Dapper.EditableAttribute>(false)?.AllowEdit != false);
+                && (p.PropertyType == typeof(DateTime) || p.GetCustomAttribute<Dapper.EditableAttribute>(false)?.AllowEdit != false));
         }
 
         private static bool IsPlain(Type type)

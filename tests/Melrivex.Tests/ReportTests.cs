@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Reflection;
 using Melrivex.Common;
 using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+using Utils = ExcelAddin.Common.Utils;
 
 namespace Melrivex.Tests
 {
@@ -164,8 +167,24 @@ namespace Melrivex.Tests
                 var copy = repo.Duplicate(template, "Copy");
                 Assert.Single(new DepreciationReportRepository().Find(new { ReportTemplateId = copy.Id }));
 
-                // The add-in reads the section back from the report workbook (Rep_Depr) and pastes its export info.
-                var fromSheet = new DepreciationReport { EntityId = saved.EntityId, YearId = saved.YearId, StartDate = saved.StartDate, EndDate = saved.EndDate, ReportType = saved.ReportType };
+                // The desktop writes the section to Rep_Depr (ExcelInteractions.WriteTable: its Columns, enums as numbers). The
+                // add-in reads it back by ReadRow's rule (ReadRow itself releases each cell, which Mono refuses): each property
+                // that Utils.IsEditable names takes its column's value, or its default where no column was written.
+                var written = ((IEnumerable<PropertyInfo>)typeof(Melrivex.Views.ExcelInteractions).GetMethod("Columns", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { typeof(DepreciationReport) })).ToList();
+                Excel.Worksheet sheet = new Excel.ApplicationClass().Workbooks.Add().ActiveSheet;
+                for (var c = 0; c < written.Count; c++)
+                {
+                    var value = written[c].GetValue(saved);
+                    sheet.Cells[1, c + 1].Value2 = written[c].Name;
+                    sheet.Cells[2, c + 1].Value2 = value is Enum ? Convert.ToInt32(value) : value;
+                }
+                var fromSheet = new DepreciationReport();
+                foreach (var property in typeof(DepreciationReport).GetProperties().Where(Utils.IsEditable))
+                {
+                    var c = written.FindIndex(x => x.Name == property.Name);
+                    property.SetValue(fromSheet, c < 0 ? null : Utils.ConvertValue(sheet.Cells[2, c + 1].Value2, property.PropertyType));
+                }
                 var info = new DepreciationReportRepository().GetExportInfo(fromSheet);
                 Assert.True(info.IsValid());
                 Assert.Equal("Acme Pty Ltd", info.Headers[0, 1]);
