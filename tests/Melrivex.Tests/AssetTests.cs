@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows.Input;
 using Melrivex.Common;
+using Melrivex.Views.PoolManagement;
 using Xunit;
 
 namespace Melrivex.Tests
@@ -214,27 +216,37 @@ namespace Melrivex.Tests
                 var groups = new AssetGroupRepository();
 
                 // ManagePoolBalancesCommand -> PoolDetailViewModel -> Write Off / Reset (taxation, accounting following) -> OK -> RecalculateEntity.
-                void Change(Action<IEnumerable<DepreciationRecord>> change, decimal generalPoolBalance)
+                void Change(Func<PoolDetailViewModel, ICommand> command, decimal generalPoolBalance)
                 {
-                    var taxation = groups.GetDepreciationRecords(entity.Id, DepreciationType.Taxation, year2022);
-                    var accounting = groups.GetDepreciationRecords(entity.Id, DepreciationType.Accounting, year2022);
-                    Assert.Equal(generalPoolBalance, taxation.Where(r => r.DepreciationPool == DepreciationPool.GeneralPool).Sum(r => r.PoolClosingBalance));
-                    change(taxation.Where(r => r.DepreciationPool == DepreciationPool.GeneralPool));
-                    change(accounting.Where(r => r.DepreciationPool == DepreciationPool.GeneralPool));
-                    new DepreciationRecordRepository().BulkUpdate(taxation, false);
-                    new DepreciationRecordRepository().BulkUpdate(accounting, false);
+                    var viewModel = new PoolDetailViewModel(null, year2022);
+                    Assert.Equal(generalPoolBalance, viewModel.GPTaxBal);
+                    command(viewModel).Execute("GeneralPool");
+                    new DepreciationRecordRepository().BulkUpdate(viewModel.TaxationRecords, false);
+                    new DepreciationRecordRepository().BulkUpdate(viewModel.AccountingRecords, false);
                     groups.RecalculateEntity(entity.Id, null);
                 }
 
-                Change(Pools.WriteOff, 8500);
+                Change(vm => vm.WriteOffTaxationCommand, 8500);
                 var records = Records(asset, DepreciationType.Accounting).ToList();
                 Assert.Equal(new decimal[] { -8500, -8500, 0 }, new[] { records[0].BalancingAdjustment, records[0].PoolWriteOffs, records[0].ClosingCarryingAmount });
                 // Only the year's addition is left to depreciate: 2000 x 15% = 300.
                 Assert.Equal(new decimal[] { 0, 300, 1700 }, new[] { records[1].OpeningCarryingAmount, records[1].Depreciation, records[1].ClosingCarryingAmount });
 
-                Change(Pools.Reset, 0);
+                Change(vm => vm.ResetTaxationCommand, 0);
                 records = Records(asset, DepreciationType.Taxation).ToList();
                 Assert.Equal(new decimal[] { 0, 8500, 2850, 7650 }, new[] { records[0].BalancingAdjustment, records[1].OpeningCarryingAmount, records[1].Depreciation, records[1].ClosingCarryingAmount });
+
+                // The low-value pool's accounting side follows only while its own Differs flag is clear.
+                AddAsset(AddGroup(entity, "Tools"), "Drill", DepreciationMethod.Pool, 0, DepreciationPool.LowValuePool, cost: 800);
+                var pools = new PoolDetailViewModel(null, year2022) { LowValuePoolDiffers = true };
+                Assert.False(pools.GeneralPoolDiffers);
+                var balance = pools.LVPAccBal;
+                Assert.NotEqual(0, balance);
+                pools.WriteOffTaxationCommand.Execute("LowValuePool");
+                Assert.Equal(new[] { 0, balance }, new[] { pools.LVPTaxBal, pools.LVPAccBal });
+                pools.WriteOffAccountingCommand.Execute("LowValuePool");
+                pools.ResetTaxationCommand.Execute("LowValuePool");
+                Assert.Equal(new[] { balance, 0 }, new[] { pools.LVPTaxBal, pools.LVPAccBal });
             }
         }
 

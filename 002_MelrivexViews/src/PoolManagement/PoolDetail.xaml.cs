@@ -26,9 +26,9 @@ namespace Melrivex.Views.PoolManagement
             if (Enum.TryParse(parameter.ToString(), true, out pool))
             {
                 Pools.WriteOff(ViewModel.TaxationRecords.Where(r => r.DepreciationPool == pool));
-                // Accounting records of the same pool are written off as well only while
-                // GeneralPoolDiffers is false, which keeps the two sides equal.
-                if (!ViewModel.GeneralPoolDiffers)
+                // Accounting records of the same pool are written off as well only while that
+                // pool's Differs flag is false, which keeps the two sides equal.
+                if (!(pool == DepreciationPool.LowValuePool ? ViewModel.LowValuePoolDiffers : ViewModel.GeneralPoolDiffers))
                     Pools.WriteOff(ViewModel.AccountingRecords.Where(r => r.DepreciationPool == pool));
                 // Totals are recomputed so the bound balances refresh and every CanExecute sees
                 // the new figures.
@@ -116,7 +116,7 @@ namespace Melrivex.Views.PoolManagement
             if (Enum.TryParse(parameter.ToString(), true, out pool))
             {
                 Pools.Reset(ViewModel.TaxationRecords.Where(r => r.DepreciationPool == pool));
-                if (!ViewModel.GeneralPoolDiffers)
+                if (!(pool == DepreciationPool.LowValuePool ? ViewModel.LowValuePoolDiffers : ViewModel.GeneralPoolDiffers))
                     Pools.Reset(ViewModel.AccountingRecords.Where(r => r.DepreciationPool == pool));
                 ViewModel.CalculateTotals();
             }
