@@ -23,8 +23,9 @@ namespace Melrivex.Common
         // A line heads the accounts it owns; divisions are set on it (Matching).
         [Description("Account")]
         RegularHeader = Line,
-        [Description("Account")]
-        A = Line,
+        // The matching rules' header list: rows that carry a COAId and a COA.
+        [Description("Header")]
+        A = COA,
         Totalizer = Total,
         Heading = NoteHeader,
         Accumulator = COA,

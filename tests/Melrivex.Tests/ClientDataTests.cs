@@ -250,6 +250,11 @@ namespace Melrivex.Tests
             {
                 var dataset = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: AddMyobSource());
                 LoadData(dataset);
+                // MatchingRuleScreen's Header column lists the view model's accounts by COA.AccountName, valued by COAId.
+                var viewModel = Activator.CreateInstance(Type.GetType("Melrivex.Views.MatchingRulesView.MatchingRulesViewModel, Melrivex"), new object[] { null });
+                var headers = (ObservableCollection<Sorting>)viewModel.GetType().GetProperty("accounts").GetValue(viewModel);
+                Assert.All(headers, h => Assert.NotNull(h.COA));
+                Assert.Equal("Other Expenses", headers.Single(h => h.COAId == 72000).COA.AccountName);
                 var rules = new MatchingRuleRepository();
                 // AddRuleCommand, then UpdateRecord once the row is left.
                 var rule = new MatchingRule { IsUserCreated = true, SortOrder = rules.ReadAll().Max(r => r.SortOrder) + 1, ClassificationId = "X", CompareString = "6-1", MatchType = MatchType.AccountNumber, MatchMode = "Begins With", COAId = 72000 };

@@ -7,7 +7,8 @@ namespace Melrivex.Views.DataSetsDetail
     {
         Ledger,
         Accounts,
-        TrialBalance,
+        // The accounts list is the trial balance (ChangeFilter sets Accounts, the export reads TrialBalance).
+        TrialBalance = Accounts,
         Consolidated
     }
 
