@@ -246,7 +246,7 @@ namespace Melrivex
                     StartSpinner();
                     try
                     {
-                        await Task.Run(() => { File.Copy(current, newdlg.FileName); Database.Setup(newdlg.FileName, false); });
+                        await Task.Run(() => { File.Copy(current, newdlg.FileName, true); Database.Setup(newdlg.FileName, false); });
                     }
                     catch
                     {
@@ -272,11 +272,12 @@ namespace Melrivex
 
         private void Close_Click(object sender, RoutedEventArgs e)
         {
-            // CheckForEntities is not called here, so OpenFileHasEntity and OpenFileNoEntity keep
-            // their last raised values until the next call.
+            // CheckForEntities runs after IsActiveFile changes, so the Data menu, tabs and
+            // "Set up entity" button follow the closed file.
             Database.Dispose();
             IsActiveFile = false;
             mainView.Content = null;
+            CheckForEntities();
         }
 
         private async void Exit_Click(object sender, RoutedEventArgs e)

@@ -39,6 +39,7 @@ namespace Melrivex.Views.Importers.MYOBARView
                 {
                     this.Source.IsMYOBCloud = value;
                     this.OnPropertyChanged("UseCloud");
+                    this.OnPropertyChanged("ShowPath");
                     CompanyFilesLoad();
                 }
             }
