@@ -61,12 +61,7 @@ namespace Melrivex.Tests
         {
             using (new ClientFile())
             {
-                var entity = new Entity(true) { Name = "Acme Pty Ltd" };
-                new EntityRepository().Save(entity);
-                var source = new Source(1) { Name = "Acme TB" };
-                new SourceRepository().Save(source);
-                var dataset = new DataSet(entity) { Name = "FY2023", PeriodStartDate = "2022-07-01", PeriodEndDate = "2023-06-30", SourceId = source.Id };
-                new DataSetsRepository().Save(dataset);
+                var dataset = JournalTests.NewDataSet();
 
                 var cells = new object[4, 16];
                 cells[0, 3] = "Account"; cells[0, 6] = "Name"; cells[0, 15] = "Balance";
@@ -85,7 +80,7 @@ namespace Melrivex.Tests
 
                 var ledger = new LedgerRepository().Find(new { DataSetsId = dataset.Id }).OrderBy(l => l.AccountNo).Select(l => (l.AccountNo, l.ClassificationId, l.Balance));
                 Assert.Equal(new[] { ("6-1000", "A", 500m), ("8-1000", "L", -500m) }, ledger);
-                Assert.Equal(new[] { "6-1000", "8-1000" }, new AccountsRepository().Find(new { SourceId = source.Id }).Select(a => a.AccountNo).OrderBy(n => n));
+                Assert.Equal(new[] { "6-1000", "8-1000" }, new AccountsRepository().Find(new { SourceId = dataset.SourceId }).Select(a => a.AccountNo).OrderBy(n => n));
             }
         }
 

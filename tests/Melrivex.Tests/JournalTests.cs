@@ -8,7 +8,7 @@ namespace Melrivex.Tests
     public class JournalTests
     {
         // An entity with an Excel source and a dataset for the year to 30 June 2023.
-        static DataSet NewDataSet()
+        internal static DataSet NewDataSet()
         {
             var entity = new Entity(true) { Name = "Acme Pty Ltd" };
             new EntityRepository().Save(entity);
