@@ -315,10 +315,9 @@ namespace ExcelAddin.Common
 				excelSheets = workbook.Worksheets;
 				List<string> depreciationSheets = new List<string>();
 
-				// Count is re-read on each pass while sheets are being deleted, so the following
-				// sheet shifts into index i and can be skipped. A leftover sheet then makes the
-				// rename below fail.
-				for (var i = 1; i <= excelSheets.Count; i++)
+				// Sheets are walked from the last index down, so deleting one does not shift
+				// any sheet that is still to be visited.
+				for (var i = excelSheets.Count; i >= 1; i--)
 				{
 					Excel.Worksheet aWorksheet = excelSheets[i] as Excel.Worksheet;
 
