@@ -34,15 +34,17 @@ namespace ExcelAddin.Common
         public async static void RunLoader(BackgroundMethod method)
         {             
             var error = false;
+            var ready = new ManualResetEventSlim(false);
             Thread thread = new Thread(new ThreadStart(() =>
             {
                 // Create our context, and install it:
                 SynchronizationContext.SetSynchronizationContext(
                     new DispatcherSynchronizationContext(
                         Dispatcher.CurrentDispatcher));
-                // Read in finally with no wait for the thread to start. It can still be null if
-                // method returns before the loader thread has run this line.
+                // Read in finally. The calling thread waits until this is set and the loader
+                // window has been created before it runs method.
                 _currentDispatcher = Dispatcher.CurrentDispatcher;
+                _loader = null;
                 try
                 {
                     _loader = new Views.Loader();
@@ -52,14 +54,16 @@ namespace ExcelAddin.Common
                     _loader.WindowStartupLocation = WindowStartupLocation.Manual;
                     _loader.Left = Convert.ToDouble(AddinModule.CurrentInstance.ExcelApp.Left) / 72 * 96 + 450;
                     _loader.Top = Convert.ToDouble(AddinModule.CurrentInstance.ExcelApp.Top) / 72 * 96 + 350;
+                    ready.Set();
                     _loader.ShowDialog();
                 }
-                catch { }
+                catch { ready.Set(); }
                 Dispatcher.Run();
             }));
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
             thread.Start();
+            ready.Wait();
             try
             {
                 method();
@@ -82,7 +86,7 @@ namespace ExcelAddin.Common
                     // it and closes it itself.
                     if (!error)
                     {
-                        _loader.Close();
+                        _loader?.Close();
                     }
 
                 }));
