@@ -158,10 +158,10 @@ namespace ExcelAddin.Common
 			{
 				foreach (Excel.Name n in targetSheet.Names)
 				{
-					// Sheet-scoped names are reported as 'Sheet'!Name, so the bare name is
-					// qualified with the quoted sheet name before comparing.
+					// Sheet-scoped names are reported as Sheet!Name, quoted as 'Sheet'!Name when the
+					// sheet name needs it, so the bare name is qualified both ways before comparing.
 					var s = string.Format("'{0}'!{1}", targetSheet.Name, namedRange);
-					if (n.Name == s)
+					if (n.Name == s || n.Name == targetSheet.Name + "!" + namedRange)
 					{
 						return n.RefersToRange;
 					}
