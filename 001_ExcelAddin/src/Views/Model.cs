@@ -581,6 +581,8 @@ namespace ExcelAddin.Views
 		{
 			IsLoading = true;
 			bool loadingError = false;
+			try
+			{
 			await Task.Run(() =>
 			{
 				if (string.IsNullOrEmpty(connectionString))
@@ -608,6 +610,12 @@ namespace ExcelAddin.Views
 					IsActiveConnection = false;
 				}
 			});
+			}
+			catch
+			{
+				loadingError = true;
+				IsActiveConnection = false;
+			}
 			IsLoading = false;
 
 			// The dialog is shown after the worker finishes and IsLoading has been cleared.
