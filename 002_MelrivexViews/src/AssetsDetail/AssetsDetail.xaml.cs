@@ -230,7 +230,7 @@ namespace Melrivex.Views.AssetsDetail
             try
             {
                 // Any answer other than Affirmative leaves the list unchanged.
-                MessageDialogResult result = await DialogManager.ShowMessageAsync(ViewModel.Window, "Confirm Delete", "Are you sure you want to delete this Addition record?");
+                MessageDialogResult result = await DialogManager.ShowMessageAsync(ViewModel.Window, "Confirm Delete", "Are you sure you want to delete this Addition record?", MessageDialogStyle.AffirmativeAndNegative);
                 if (result == MessageDialogResult.Affirmative)
                 {
 
