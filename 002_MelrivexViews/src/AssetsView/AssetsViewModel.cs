@@ -116,6 +116,8 @@ namespace Melrivex.Views.AssetsView
 				if (this._selectedEntity != value)
 				{
 					this._selectedEntity = value;
+					this.selectedAssetGroup = null;
+					this.Assets = null;
 
 					if (this._selectedEntity != null)
 					{
