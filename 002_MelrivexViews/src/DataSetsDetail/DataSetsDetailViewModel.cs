@@ -534,9 +534,9 @@ namespace Melrivex.Views.DataSetsDetail
 
             DataSet.PropertyChanged += dataSet_PropertyChanged;
 
-            // The source is stashed only when the dataset has a source and ledgers are loaded.
+            // The source is stashed only when the dataset has a source and imported ledgers exist.
             // TestForChangeSource treats a null value as nothing to protect.
-            if (DataSet.SourceId != null && DataSet.SourceId != 0 && Ledgers != null && Ledgers.Count() != 0)
+            if (DataSet.SourceId != null && DataSet.SourceId != 0 && ledgerRepository.Find(new { DataSetsId = DataSet.Id }).Any(l => l.JournalId.IsNullOrZero()))
                 // If we load data the source may change while editing, stash the original source.
                 MostRecentImportedSource = new SourceRepository().FindById(DataSet.SourceId.Value);
             else
