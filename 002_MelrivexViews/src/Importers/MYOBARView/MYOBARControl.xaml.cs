@@ -269,6 +269,7 @@ namespace Melrivex.Views.Importers.MYOBARView
             }
             catch (Exception ex)
             {
+                this.IsConnecting = false;
                 global::Melrivex.Common.AppState.Report(ex);
                 if (this.Window != null)
                 {
