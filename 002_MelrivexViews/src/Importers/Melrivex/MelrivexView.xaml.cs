@@ -12,7 +12,7 @@ namespace Melrivex.Views.Importers.Melrivex
 	/// <summary>
 	/// Interaction logic for MelrivexControl.xaml
 	/// </summary>
-	public partial class MelrivexView : UserControl
+	public partial class MelrivexView : UserControl, INotifyPropertyChanged
 	{
 		public Common.Source Source { get; set; }
 
