@@ -115,7 +115,9 @@ namespace Melrivex.Views
             {
                 if(ImportedLedgers.All(l => l.AccountNo != leftOver.AccountNo)) //Additional Accounts that need zeroing.
                 {
-                    combined.Add(leftOver);
+                    Ledger difference = leftOver.ShallowCopy();
+                    difference.Balance = -difference.Balance;
+                    combined.Add(difference);
                 }
             }
 

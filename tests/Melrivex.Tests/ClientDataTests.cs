@@ -188,6 +188,13 @@ namespace Melrivex.Tests
                 Assert.Equal("Sales", accounts["4-1000"].AccountName);
                 Assert.All(accounts.Values, a => Assert.NotNull(a.LineId));
                 Assert.NotNull(new DataSetsRepository().FindById(dataset.Id).LastUpdatedDate);
+
+                // LoadDataCommand's confirmation (LedgerView): the difference view zeroes a stored account that the import lacks.
+                var imported = Import.GetAPILedgers(dataset).Result.Where(l => l.DisplayAccountNo != "6-1000").ToList();
+                var viewModel = Activator.CreateInstance(typeof(Melrivex.Views.ExcelInteractions).Assembly.GetType("Melrivex.Views.LedgerViewModel"), imported, dataset.Id, null);
+                ((System.Windows.Input.ICommand)viewModel.GetType().GetProperty("ToggleViewCommand").GetValue(viewModel)).Execute(null);
+                var difference = (ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel);
+                Assert.Equal(-200m, difference.Single().Balance);
             }
         }
 
