@@ -256,7 +256,7 @@ namespace Melrivex.Views.MatchingView
 
         public override bool CanExecute(object parameter)
         {
-            var sorting = (Sorting)parameter;
+            var sorting = parameter as Sorting;
             if (sorting == null) { return false; }
             // A header can be deleted only when it has a COA and no child accounts.
             return sorting.ChildAccounts.Count() == 0 && sorting.COA != null;
