@@ -382,7 +382,7 @@ namespace Melrivex.Views.MatchingView
 
                     // Rebuild the children of both the new and the old parent so both trees
                     // reflect the move.
-                    sortingRepository.GetChildCollection(sortingCollection.Where(s => s.COAId == target.MemberOf).FirstOrDefault(), sortingCollection);
+                    sortingRepository.GetChildCollection(sortingCollection.Where(s => s.COAId == target.COAId).FirstOrDefault(), sortingCollection);
                     sortingRepository.GetChildCollection(sortingCollection.Where(s => s.COAId == firstSourceMemberOf).FirstOrDefault(), sortingCollection);
                 }
                 else
@@ -448,6 +448,9 @@ namespace Melrivex.Views.MatchingView
             if (dest == null)
             {
                 if (source.Type == LineType.Header)//source is a header
+                    return false;
+
+                if (source.LineId == 1)
                     return false;
 
                 return true;
