@@ -268,12 +268,13 @@ namespace Melrivex.Common
 			ps.RedirectStandardOutput = true;
 			p.StartInfo = ps;
 			p.Start();
+			string output = p.StandardOutput.ReadToEnd();
 			p.WaitForExit();
 
 			if (p.ExitCode != 0)
 			{
 				// output error message
-				string errorMessage = p.StandardOutput.ReadToEnd();
+				string errorMessage = output;
 				p.Close();
 
 				// throw
