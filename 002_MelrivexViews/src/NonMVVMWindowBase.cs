@@ -7,7 +7,7 @@ namespace Melrivex.Views
     /// <summary>
     /// Base for code-behind windows that keep their own count of validation errors.
     /// </summary>
-    public class NonMVVMWindowBase : MetroWindow
+    public class NonMVVMWindowBase : MetroWindow, INotifyPropertyChanged
     {
         #region fields
 
