@@ -444,7 +444,7 @@ class PolicyViewModel : ViewModelBase, GongSolutions.Wpf.DragDrop.IDropTarget
             Paragraphs = new ObservableCollection<PolicyParagraph>(repo.GetParagraphs(policyId.Value));
         }
 
-        ShowComparisonButton = string.IsNullOrEmpty(Policy.MasterPolicyId) && !Policy.IsSystemNote;
+        ShowComparisonButton = !string.IsNullOrEmpty(Policy.MasterPolicyId) && !Policy.IsSystemNote;
         
         SaveCommand = new SaveCommand(this);
         CancelCommand = new CancelCommand(this);
