@@ -46,6 +46,7 @@ namespace Melrivex.Views.PoolAllocation
 
         public override async void Execute(object parameter)
         {
+            ProgressDialogController controller = null;
             try
             {
                 // The query is deferred. The selection is read when UpdateAssetsToPool enumerates
@@ -62,7 +63,7 @@ namespace Melrivex.Views.PoolAllocation
                 if (result == MessageDialogResult.Affirmative)
                 {
                     // The progress dialog is shown without a cancel option.
-                    var controller = await DialogManager.ShowProgressAsync(ViewModel.Window, "Please wait...", "Allocating assets to pool",
+                    controller = await DialogManager.ShowProgressAsync(ViewModel.Window, "Please wait...", "Allocating assets to pool",
                         false, null);
 
                     // Progress created here posts each report back to the UI thread, which is
@@ -90,6 +91,8 @@ namespace Melrivex.Views.PoolAllocation
                 // The error is always reported. The message dialog appears only when a window is
                 // available, and it is not awaited.
                 AppState.Report(ex);
+                if (controller != null && controller.IsOpen)
+                    await controller.CloseAsync();
                 if (ViewModel.Window != null)
                     DialogManager.ShowMessageAsync(ViewModel.Window, "Error", "Failed to allocate assets to pool: " + ex.Message);
             }
