@@ -237,7 +237,7 @@ namespace Melrivex.Tests
                 Assert.Equal(new decimal[] { 0, 8500, 2850, 7650 }, new[] { records[0].BalancingAdjustment, records[1].OpeningCarryingAmount, records[1].Depreciation, records[1].ClosingCarryingAmount });
 
                 // The low-value pool's accounting side follows only while its own Differs flag is clear.
-                AddAsset(AddGroup(entity, "Tools"), "Drill", DepreciationMethod.Pool, 0, DepreciationPool.LowValuePool, cost: 800);
+                var drill = AddAsset(AddGroup(entity, "Tools"), "Drill", DepreciationMethod.Pool, 0, DepreciationPool.LowValuePool, cost: 800);
                 var pools = new PoolDetailViewModel(null, year2022) { LowValuePoolDiffers = true };
                 Assert.False(pools.GeneralPoolDiffers);
                 var balance = pools.LVPAccBal;
@@ -247,6 +247,12 @@ namespace Melrivex.Tests
                 pools.WriteOffAccountingCommand.Execute("LowValuePool");
                 pools.ResetTaxationCommand.Execute("LowValuePool");
                 Assert.Equal(new[] { balance, 0 }, new[] { pools.LVPTaxBal, pools.LVPAccBal });
+
+                // Balances that differ keep the sides apart before either has a write-off.
+                drill.Accounting.Cost = 600;
+                Recalculate(drill);
+                new AssetRepository().Save(drill);
+                Assert.True(new PoolDetailViewModel(null, year2022).LowValuePoolDiffers);
             }
         }
 

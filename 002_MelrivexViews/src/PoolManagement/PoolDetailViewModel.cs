@@ -235,10 +235,10 @@ namespace Melrivex.Views.PoolManagement
             // Totals must exist before the differs flags are derived from them.
             CalculateTotals();
 
-            // Both balance and write-off totals must differ. Balances 1000 and 800 with write-offs
-            // 0 and 0 give false.
-            GeneralPoolDiffers = GPTaxBal != GPAccBal && GPTaxWO != GPAccWO;
-            LowValuePoolDiffers = LVPTaxBal != LVPAccBal && LVPTaxWO != LVPAccWO;
+            // Either balance or write-off totals differing is enough. Balances 1000 and 800 with
+            // write-offs 0 and 0 give true.
+            GeneralPoolDiffers = GPTaxBal != GPAccBal || GPTaxWO != GPAccWO;
+            LowValuePoolDiffers = LVPTaxBal != LVPAccBal || LVPTaxWO != LVPAccWO;
 
             OKCommand = new OKCommand(this);
             CancelCommand = new CancelCommand(this);
