@@ -327,12 +327,14 @@ namespace Melrivex.Views.ReportsView
             }
             catch (ObjectDisposedException)
             {
+                viewModel.IsLoading = false;
                 if (AppState.MainWindow != null)
                     DialogManager.ShowMessageAsync(AppState.MainWindow, "Busy", "The database is in use by another process, please wait and try again later.");
 
             }
             catch (Exception ex)
             {
+                viewModel.IsLoading = false;
                 AppState.Report(ex);
                 if (AppState.MainWindow != null)
                     DialogManager.ShowMessageAsync(AppState.MainWindow, "Error", "Failed to perform action: " + ex.Message);
