@@ -541,6 +541,7 @@ namespace Melrivex.Views.ReportsView
             {
                 ReportColumn sourceItem = (ReportColumn)dropInfo.DragInfo.SourceItem;
                 ReportColumn targetItem = (ReportColumn)dropInfo.TargetItem;
+                if (sourceItem == targetItem) return;
                 reportColumns.Remove(sourceItem);
                 if (dropInfo.InsertPosition.HasFlag(RelativeInsertPosition.AfterTargetItem))
                 {
