@@ -42,7 +42,7 @@ namespace Melrivex.Views.Sources
 
                 // A dataset with no source yet gets this source selected, and the setter also
                 // writes Dataset.Source.
-                if (ViewModel.Dataset != null && ViewModel.Dataset.SourceId.IsNullOrZero())
+                if (source.Id != 0 && ViewModel.Dataset != null && ViewModel.Dataset.SourceId.IsNullOrZero())
                 {
                     ViewModel.selectedSource = source;
                 }
