@@ -61,9 +61,9 @@ namespace Melrivex.Views.Sources
                 // ShowSelectMessage.
                 ViewModel.Sources.Remove(source);
 
-                // Any dataset on this view has SourceId reset to 0. It is written back only when
-                // already stored (Id not 0).
-                if (ViewModel.Dataset != null)
+                // A dataset on this view that uses this source has SourceId reset to 0. It is
+                // written back only when already stored (Id not 0).
+                if (ViewModel.Dataset != null && ViewModel.Dataset.SourceId == source.Id)
                 {
                     ViewModel.Dataset.SourceId = 0;
 
