@@ -161,7 +161,7 @@ namespace Melrivex.Views.Sources
             {
                 if (SourceType?.Id != 6)
                 {
-                    Window.EndZoneControl.BringIntoView();
+                    Window?.EndZoneControl.BringIntoView();
                 }
                 
             }
