@@ -77,6 +77,9 @@ namespace Melrivex.Views
                 await DialogManager.ShowMessageAsync(this, "Failure", "Failed to save year");
                 return;
             }
+            // The saved values become the state that Cancel or closing rolls back to.
+            Year.EndEdit();
+            Year.BeginEdit();
 
             ProgressDialogController controller = await DialogManager.ShowProgressAsync(this, "Please wait...", "Recalculating depreciation records for all assets");
             var progress = new Progress<double>(value => controller.SetProgress(value));
@@ -91,7 +94,7 @@ namespace Melrivex.Views
 
                 await Task.Run(() => repo.RecalculateAssetGroup(groups, progress));
 
-                // By this point the year row is already saved. EndEdit runs only after
+                // By this point the year row is already saved. The final EndEdit runs only after
                 // recalculation succeeds.
                 Year.EndEdit();
                 saved = true;
