@@ -325,7 +325,7 @@ namespace Melrivex.Common
                 unusedAccounts.ForEach(a => accountRepo.Delete(a, true, mtrans.Transaction));
                 // After accounts are removed, lines no account refers to are deleted in the same
                 // transaction, except the line with Id 1, which is always kept.
-                string sql = @"DELETE FROM " + lineRepo.TableName + " WHERE Id NOT IN (SELECT DISTINCT LineId From " + accountRepo.TableName + ") AND Id <> 1 ";
+                string sql = @"DELETE FROM " + lineRepo.TableName + " WHERE Id NOT IN (SELECT DISTINCT LineId From " + accountRepo.TableName + " WHERE LineId IS NOT NULL) AND Id <> 1 ";
                 mtrans.AddCommand(sql);
                 mtrans.Commit(false);
             }

@@ -143,12 +143,16 @@ namespace Melrivex.Tests
                 Assert.False(source.IsMYOBCloud);
                 var dataset = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: source);
                 LoadData(dataset);
-                Database.ExecuteQuery($"INSERT INTO Accounts (SourceId, DisplayAccountNo, AccountNo, AccountName, ClassificationId) VALUES ({source.Id}, '6-9000', '6-9000', 'Old account', 'X')");
+                Database.ExecuteQuery("UPDATE Accounts SET LineId = NULL WHERE AccountNo = '2-1000'");
+                Database.ExecuteQuery("INSERT INTO Lines (AccountNo, AccountName, ClassificationId) VALUES ('6-9000', 'Old account', 'X')");
+                Database.ExecuteQuery($"INSERT INTO Accounts (SourceId, DisplayAccountNo, AccountNo, AccountName, ClassificationId, LineId) VALUES ({source.Id}, '6-9000', '6-9000', 'Old account', 'X', (SELECT MAX(Id) FROM Lines))");
 
                 new AccountsRepository().PurgeUnusedAccounts(source);
                 var accounts = new AccountsRepository().Find(new { SourceId = source.Id }).Select(a => a.AccountNo).ToList();
                 Assert.DoesNotContain("6-9000", accounts);
                 Assert.Contains("1-1100", accounts);
+                // The old account's line goes with it, though an account in use has no line yet.
+                Assert.Equal(0, Database.ExecuteScalar("SELECT COUNT(*) FROM Lines WHERE AccountNo = '6-9000'"));
 
                 // DeleteSourceCommand: purge, then delete, which the dataset still using the source prevents.
                 new AccountsRepository().PurgeUnusedAccounts(source);
