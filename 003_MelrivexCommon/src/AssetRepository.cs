@@ -163,9 +163,9 @@ namespace Melrivex.Common
                 Create(asset, transaction);
             }
 
-            // This returns false even after a successful commit, so callers cannot use the result
+            // This returns true once the records are written, so callers can use the result
             // to detect success.
-            return false;
+            return true;
         }
         private bool Create(Asset asset, IDbTransaction transaction)
         {
@@ -241,8 +241,8 @@ namespace Melrivex.Common
                 Update(item, transaction);
             }
 
-            // Like Create, this reports false even when the update succeeds.
-            return false;
+            // Like Create, this reports true when the update succeeds.
+            return true;
         }
         private bool Update(Asset item, IDbTransaction transaction)
         {
