@@ -54,7 +54,7 @@ namespace Melrivex.Common
         }
 
         /// <summary>
-        /// Each asset group must have exactly two rows, and they must not both be of type
+        /// Each asset group must have exactly two rows, and exactly one of them must be of type
         /// Depreciation. Rows must also belong to the given data set and pass their own field
         /// validation.
         /// </summary>
@@ -66,7 +66,7 @@ namespace Melrivex.Common
             {
                 var relevantRows = rows.Where(r => r.AssetGroupId == asset);
                 if (!relevantRows.IsEmpty())
-                    if (relevantRows.Count() != 2 || relevantRows.All(r => r.Type == DepreciationRowType.Depreciation))
+                    if (relevantRows.Count() != 2 || relevantRows.Count(r => r.Type == DepreciationRowType.Depreciation) != 1)
                         throw new ArgumentException("There must be only one row each allocated to depreciation and accumulated depreciation");
             }
 

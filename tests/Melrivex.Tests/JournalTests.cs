@@ -137,6 +137,9 @@ namespace Melrivex.Tests
                 new DepreciationJournalRowRepository().UpdateForDataSet(dataset.Id, DepreciationRows(dataset, group));
                 var saved = new DepreciationJournalRowRepository().FindForDataSet(dataset.Id).ToList();
                 Assert.Equal(2, saved.Count);
+                var bothAccumulated = DepreciationRows(dataset, group);
+                bothAccumulated[0].Type = DepreciationRowType.AccumulatedDepreciation;
+                Assert.Throws<System.ArgumentException>(() => new DepreciationJournalRowRepository().UpdateForDataSet(dataset.Id, bothAccumulated));
 
                 var journal = new Common.Services.AutoJournals.DepreciationJournalService(dataset).Preview(saved);
 
