@@ -20,6 +20,7 @@ namespace Melrivex.Common
             // deleting anything. A null CopyId still clears the paste template and then copies
             // whatever Find matches for a null template id.
             if (!PasteId.HasValue) return;
+            if (CopyId == PasteId) return;
 
             //Remove any existing Reports for the Paste Template
             Database.ExecuteQuery("DELETE FROM " + TableName + " WHERE ReportTemplateId = " + PasteId + ";", keepCon);
@@ -448,7 +449,7 @@ namespace Melrivex.Common
                     Additions = group.Sum(g => g.PoolAdditions),
                     Disposals = group.Sum(g => g.PoolDisposals),
                     Depreciation = group.Sum(g => g.PoolDepreciation),
-                    BalancingAdj = group.Sum(g => g.BalancingAdjustment),
+                    BalancingAdj = group.Sum(g => g.PoolWriteOffs),
                     ClosingBalance = group.Sum(g => g.PoolClosingBalance)
                 });
 
@@ -465,7 +466,7 @@ namespace Melrivex.Common
                 Additions = summaries.Sum(r => r.PoolAdditions),
                 Disposals = summaries.Sum(r => r.PoolDisposals),
                 Depreciation = summaries.Sum(r => r.PoolDepreciation),
-                BalancingAdj = summaries.Sum(r => r.BalancingAdjustment),
+                BalancingAdj = summaries.Sum(r => r.PoolWriteOffs),
                 ClosingBalance = summaries.Sum(r => r.PoolClosingBalance)
             });
             #endregion
