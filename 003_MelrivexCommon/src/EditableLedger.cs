@@ -117,10 +117,12 @@ namespace Melrivex.Common
             AccountName = ledger.AccountName;
             Balance = ledger.Balance;
             SubPeriod = ledger.SubPeriod;
-            // Debit then Credit each rewrite Balance, so after both calls Balance ends up as
-            // -ledger.Credit; for a debit line that is 0, not ledger.Balance.
-            Debit = ledger.Debit;
-            Credit = ledger.Credit;
+            // Debit and Credit each rewrite Balance, so only the one matching the sign of
+            // ledger.Balance is set.
+            if (ledger.Balance >= 0)
+                Debit = ledger.Debit;
+            else
+                Credit = ledger.Credit;
         }
 
         #endregion Constructors
