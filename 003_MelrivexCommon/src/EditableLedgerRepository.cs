@@ -31,6 +31,14 @@ namespace Melrivex.Common
                 {
                     using (IDbTransaction transaction = con.BeginTransaction())
                     {
+                        // A data-set import first clears the data set's non-journal lines in the same transaction.
+                        if (((journal == null) || (journal.Id == 0)) && !importList.IsEmpty() && importList.First().DataSetsId != 0)
+                        {
+                            cmd.CommandText = "DELETE FROM Ledger WHERE DATASETSID = @DataSetsId AND (JOURNALID IS NULL OR JOURNALID = 0);";
+                            cmd.Parameters.AddWithValue("DataSetsId", importList.First().DataSetsId);
+                            cmd.ExecuteNonQuery();
+                            cmd.Parameters.Clear();
+                        }
                         foreach (EditableLedger ledger in importList)
                         {
                             if (ledger.Balance != 0 || includeNulls)
@@ -123,7 +131,7 @@ namespace Melrivex.Common
             {
                 // Only non-journal rows of the data set are deleted, so journal lines survive the
                 // replacement.
-                DeleteLedgerFromDataSet(importList.FirstOrDefault().DataSetsId, false, true);
+                // This delete is performed by InsertList inside its insert transaction.
                 // The journal argument is omitted, so every row is stored with a null JournalId
                 // even if its JournalId was set.
                 return InsertList(importList, includeNulls: includeNulls);
