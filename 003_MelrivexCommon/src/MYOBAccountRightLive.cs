@@ -164,8 +164,9 @@ namespace Melrivex.Common
         {
             if (_apiService == null)
             {
-                _apiService = new MYOBAccountRightLiveApiService();
-                await _apiService.Initialise(Source, fileId, useCloud, myobServer);
+                var apiService = new MYOBAccountRightLiveApiService();
+                await apiService.Initialise(Source, fileId, useCloud, myobServer);
+                _apiService = apiService;
             }
             return _apiService;
         }
@@ -564,7 +565,7 @@ namespace Melrivex.Common
             catch (Exception ex)
             {
                 Log.Error(ex, "Error getting opening balance from MYOB for account " + accountNo);
-                return null;
+                throw;
             }
         }
 
