@@ -225,6 +225,7 @@ namespace Melrivex.Common
 				{
 					throw new InvalidOperationException("Dates supplied must be within the financial year", e);
 				}
+				throw;
 			}
 			progress?.Report(0.8);
 			cancellationToken.ThrowIfCancellationRequested();
@@ -267,7 +268,7 @@ namespace Melrivex.Common
 				// The balance is multiplied by the classification's natural sign and rounded to 2
 				// places. Because rounding happens before the zero test, a balance such as 0.004
 				// counts as zero and the account is dropped.
-				balance = Math.Round(a.AccountBalance.CurrentBalance * attributes.natural, 2);
+				balance = Math.Round((a.AccountBalance?.CurrentBalance ?? 0) * attributes.natural, 2);
 				if (balance!= 0) // Ignore zero balance accounts
 				{
 					ledgers.Add(new Ledger()
