@@ -57,7 +57,7 @@ namespace Melrivex.Common
                             break;
                     }
                 }
-                if ((tmpMatches).Count() != 0)
+                if (tmpMatches != null && tmpMatches.Count() != 0)
                 {
                     foreach (Sorting line in tmpMatches)
                     {
