@@ -252,7 +252,12 @@ namespace Melrivex.Common.OAuth
                 if (LogOutURL != null)
                 {
                     wb.Navigate(LogOutURL);
-                    System.Threading.Thread.Sleep(2000);
+                    var logOutWait = Stopwatch.StartNew();
+                    while (logOutWait.ElapsedMilliseconds < 2000)
+                    {
+                        Application.DoEvents();
+                        System.Threading.Thread.Sleep(10);
+                    }
                 }
                 wb.Navigate(url);
                 frm.ShowDialog();
@@ -277,9 +282,9 @@ namespace Melrivex.Common.OAuth
         }
         private string ExtractSubstring(string input)
         {
-            // The pattern is greedy, so it captures up to the last end marker; when nothing
+            // The pattern is lazy, so it captures up to the first end marker; when nothing
             // matches, group 1 is an empty string, not null.
-            Match m = Regex.Match(input, StartString + "(.*)" + EndString);
+            Match m = Regex.Match(input, StartString + "(.*?)" + EndString);
             return m.Groups[1].Value;
         }
     }
