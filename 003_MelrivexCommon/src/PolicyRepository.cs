@@ -34,6 +34,10 @@ namespace Melrivex.Common
         {
             var paragraphs = GetParagraphs(policyId).ToList();
             var masterPolicy = await _policiesCloudRepository.GetPolicy(masterPolicyId);
+            if (masterPolicy == null)
+            {
+                return paragraphs;
+            }
 
             // Pads with blank local paragraphs so every master paragraph has a slot. Extra local
             // paragraphs beyond the master count are kept as they are.
@@ -41,7 +45,7 @@ namespace Melrivex.Common
             {
                 paragraphs.Add(PolicyParagraph.Create(policyId, ""));
             }
-            for (int i = 0; i < paragraphs.Count; i++)
+            for (int i = 0; i < paragraphs.Count && i < masterPolicy.Policy.Paragraphs.Count(); i++)
             {
                 // Paragraphs are paired with the master by position, not by any id.
                 paragraphs[i].MasterContent = masterPolicy.Policy.Paragraphs.ElementAt(i).Content;
