@@ -438,7 +438,9 @@ namespace Melrivex.Common
             {
                 var repo = new DataSetsRepository();
 
-                column.DataSet = repo.FindById((int)column.DataSetId);
+                var dataSet = repo.FindById((int)column.DataSetId);
+                if (dataSet == null) { return null; }
+                column.DataSet = dataSet;
 
                 if (column.DataSet.IsGroupDataSet)
                 {
