@@ -18,10 +18,10 @@ namespace Melrivex.Common
 		public IEnumerable<ReportLine> ReportLines { get; set; }
 		public IEnumerable<Division> Divisions { get; set; }
 		/// <summary>
-		/// Throws if Divisions was never set, which happens when the tool was built without trading
+		/// Returns false if Divisions was never set, which happens when the tool was built without trading
 		/// accounts.
 		/// </summary>
-		public bool UseTradingAccounts { get { return !Divisions.IsEmpty(); } }
+		public bool UseTradingAccounts { get { return Divisions != null && !Divisions.IsEmpty(); } }
 		#endregion
 		public ReportData(IEnumerable<ReportColumn> reportColumns, EntityType entityType, bool useTradingAccounts, bool keepCon = false)
 		{
