@@ -166,7 +166,7 @@ namespace Melrivex.Common
                 {
                     // User-created headers and lines inherit the nearest system header above them,
                     // which supplies their classification.
-                    reportLine.SystemHeader = GetSystemHeader(reportLine.Header.COA, coas);
+                    reportLine.SystemHeader = GetSystemHeader(reportLine.Header?.COA, coas);
                 }
                 if (reportLine.SystemHeader == null)
                 {
