@@ -138,9 +138,9 @@ namespace Melrivex.Common
 
             int newStart;
             int offset;
-            // Only a centre drop lands on the target's own position. Any other insert position
+            // A centre or before drop lands on the target's own position. An after drop
             // starts one slot after the target.
-            if (insertPosition.HasFlag(RelativeInsertPosition.TargetItemCenter))
+            if (insertPosition.HasFlag(RelativeInsertPosition.TargetItemCenter) || !insertPosition.HasFlag(RelativeInsertPosition.AfterTargetItem))
             {
                 newStart = TargetItem.SortOrder;
                 offset = newStart - dragStart;
@@ -152,7 +152,7 @@ namespace Melrivex.Common
             }
 
             // No changes
-            if (newStart >= dragStart && newStart < dragEnd)
+            if (newStart >= dragStart && newStart <= dragEnd)
             {
                 return;
             }

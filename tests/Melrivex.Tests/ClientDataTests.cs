@@ -78,6 +78,11 @@ namespace Melrivex.Tests
                 var entities = new ObservableCollection<Entity>(repo.ReadAll());
                 repo.Reorder(entities.Where(e => e.Id == third.Id), entities.First(e => e.Id == first.Id), RelativeInsertPosition.TargetItemCenter, entities);
                 Assert.Equal(new[] { "Third Partnership", "First Pty Ltd", "Second Trust" }, repo.ReadAll().OrderBy(e => e.SortOrder).Select(e => e.Name));
+                // Dropped before its target, an entity takes the target's place; two dropped before the last of them stay put.
+                repo.Reorder(entities.Where(e => e.Id == second.Id), entities.First(e => e.Id == third.Id), RelativeInsertPosition.BeforeTargetItem, entities);
+                repo.Reorder(entities.Where(e => e.Id != second.Id).OrderBy(e => e.SortOrder), entities.First(e => e.Id == first.Id), RelativeInsertPosition.BeforeTargetItem, entities);
+                Assert.Equal(new[] { "Second Trust", "Third Partnership", "First Pty Ltd" }, repo.ReadAll().OrderBy(e => e.SortOrder).Select(e => e.Name));
+                Assert.Equal(new[] { 1, 2, 3 }, repo.ReadAll().OrderBy(e => e.SortOrder).Select(e => e.SortOrder));
 
                 Assert.True(repo.Delete(first));
                 Assert.Equal(new[] { ds2.Id }, new DataSetsRepository().ReadAll().Select(d => d.Id));
