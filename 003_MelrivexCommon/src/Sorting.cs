@@ -161,14 +161,13 @@ namespace Melrivex.Common
             get
             {
                 // A line is always active. A heading is active only if some descendant line is,
-                // checked recursively. ChildAccounts must be non-null for headings, or this
-                // throws.
+                // checked recursively. A heading with no ChildAccounts is inactive.
                 switch (Type)
                 {
                     case LineType.Line:
                         return true;
                     case LineType.COA:
-                        if(ChildAccounts.Any(c => c.IsActive)) { return true; }
+                        if(ChildAccounts != null && ChildAccounts.Any(c => c.IsActive)) { return true; }
                         return false;
                     default:
                         return false;
