@@ -530,7 +530,7 @@ namespace Melrivex.Common
 
                     foreach (Line line in linesCol)
                     {
-                        var count = sortCol.Where(s => s.LineId == line.Id).Select(s => s.LineId).Distinct().Count();
+                        var count = sortCol.Where(s => s.LineId == line.Id).Select(s => s.Id).Distinct().Count();
 
                         if (count == 0)
                         {
@@ -548,7 +548,7 @@ namespace Melrivex.Common
 
                     foreach (COA header in headersCol)
                     {
-                        var count = sortCol.Where(s => s.COAId == header.Id).Select(s => s.COAId).Distinct().Count();
+                        var count = sortCol.Where(s => s.COAId == header.Id).Select(s => s.Id).Distinct().Count();
 
                         if (count == 0)
                         {
