@@ -113,9 +113,8 @@ namespace Melrivex.Common
                     }
 
                     tl.Balances = totalValues;
-                    // Hidden when account 50000 is empty; if no raw line has that id,
-                    // FirstOrDefault yields null and this throws.
-                    tl.IsVisible = !tl.ReportData.RawData.Where(sa => sa.COAId == 50000).FirstOrDefault().IsEmpty;
+                    // Hidden when account 50000 is empty; shown if no raw line has that id.
+                    tl.IsVisible = !(tl.ReportData.RawData.Where(sa => sa.COAId == 50000).FirstOrDefault()?.IsEmpty ?? false);
                     tl.AccountAttributes = new AccountAttributes { classification = "C", location = Location.ProfitAndLoss, natural = -1 };
                     break;
 
@@ -166,11 +165,11 @@ namespace Melrivex.Common
                             tl.ReportData.RawData.Where(sa => sa.SystemHeader.ClassificationId == "R" || sa.SystemHeader.ClassificationId == "C" || sa.SystemHeader.ClassificationId == "X")
                               .Sum(sa => sa.Balances[i]);
 
-                        // Unlike the other cases, both Totals and Balances of these accounts are
-                        // added.
+                        // Adds the totals of accounts 71000, 72000 and 73000, as in the other
+                        // cases.
                         value +=
                             tl.ReportData.RawData.Where(sa => sa.COAId == 71000 || sa.COAId == 72000 || sa.COAId == 73000)
-                              .Sum(sa => sa.Totals[i] + sa.Balances[i]);
+                              .Sum(sa => sa.Totals[i]);
 
                         totalValues[i] = value;
                     }
