@@ -30,10 +30,6 @@ namespace Melrivex.Common
         [Description("Pooling - Accounting")]
         IndividualPools = PoolingAccounting,
         [Description("Pooling - Taxation")]
-        LowValuePools = PoolingTaxation,
-        [Description("Pooling - Accounting")]
-        HighValueAssets = PoolingAccounting,
-        [Description("Pooling - Taxation")]
         PrivateTaxation = PoolingTaxation,
         [Description("Pooling - Accounting")]
         AccountRightPoolStatement = PoolingAccounting,

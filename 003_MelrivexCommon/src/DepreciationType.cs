@@ -10,6 +10,5 @@ namespace Melrivex.Common
         // Decline in value is the tax term (no residual value), so it names the Taxation type.
         DeclineInValue = Taxation,
         Private = Taxation,
-        LowValuePool = Accounting,
     }
 }

@@ -366,7 +366,7 @@ namespace Melrivex.Views.AssetsView
 				var model = new DepreciationReport(this.selectedEntity.Id, this.SelectedYear)
 				{
 					Year = this.SelectedYear,
-					ReportType = this.SelectedDepreciationType == DepreciationType.LowValuePool ? DepreciationReportType.HighValueAssets : DepreciationReportType.LowValuePools
+					ReportType = this.SelectedDepreciationType == DepreciationType.Accounting ? DepreciationReportType.PoolingAccounting : DepreciationReportType.PoolingTaxation
 				};
 
 				var pooling = new Pooling(model);
