@@ -190,8 +190,7 @@ namespace ExcelAddin.Common
 
 			try
 			{
-				// Math.Max(1, 5) always evaluates to 5.
-				Utils.DeleteWorksheetRows(workbook, "Contents", Math.Max(1, 5));
+				Utils.DeleteWorksheetRows(workbook, "Contents", 5);
 				worksheets = workbook.Worksheets;
 				var worksheetNames = worksheets.OfType<Excel.Worksheet>().Where(s => s.Visible == Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetVisible).Select(s => s.Name).ToList();
 				// "Policies" is listed as "Notes". If both sheets are visible, Distinct below
