@@ -30,7 +30,7 @@ namespace Melrivex.Views.AssetsView {
                     NegativeButtonText = "No",
                 };
                 // The prompt warns that the group's assets are deleted along with it.
-                MessageDialogResult res = await DialogManager.ShowMessageAsync((MetroWindow)AppState.MainWindow, "Confirm", "Are you sure you want to delete this Asset Group along with all associated assets?",
+                MessageDialogResult res = await DialogManager.ShowMessageAsync(AppState.MainWindow, "Confirm", "Are you sure you want to delete this Asset Group along with all associated assets?",
                     MessageDialogStyle.AffirmativeAndNegative, settings);
                 if (res != MessageDialogResult.Affirmative) {
                     return;
@@ -50,7 +50,7 @@ namespace Melrivex.Views.AssetsView {
                 catch (Exception e) {
                     AppState.Report(e);
                     if (AppState.MainWindow != null) {
-                        DialogManager.ShowMessageAsync((MetroWindow)AppState.MainWindow, "Error", "Failed to perform action: " + e.Message);
+                        DialogManager.ShowMessageAsync(AppState.MainWindow, "Error", "Failed to perform action: " + e.Message);
                     }
                 }
             }

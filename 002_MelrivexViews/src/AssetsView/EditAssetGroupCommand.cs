@@ -31,7 +31,7 @@ namespace Melrivex.Views.AssetsView {
             } catch (Exception e) {
                 AppState.Report(e);
                 if (AppState.MainWindow != null) {
-                    DialogManager.ShowMessageAsync((MetroWindow)AppState.MainWindow, "Error", "Failed to perform action: " + e.Message);
+                    DialogManager.ShowMessageAsync(AppState.MainWindow, "Error", "Failed to perform action: " + e.Message);
                 }
             }
         }
