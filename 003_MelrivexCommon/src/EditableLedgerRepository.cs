@@ -32,12 +32,9 @@ namespace Melrivex.Common
                     using (IDbTransaction transaction = con.BeginTransaction())
                     {
                         // A data-set import first clears the data set's non-journal lines in the same transaction.
-                        if (((journal == null) || (journal.Id == 0)) && !importList.IsEmpty() && importList.First().DataSetsId != 0)
+                        if (((journal == null) || (journal.Id == 0)) && !importList.IsEmpty())
                         {
-                            cmd.CommandText = "DELETE FROM Ledger WHERE DATASETSID = @DataSetsId AND (JOURNALID IS NULL OR JOURNALID = 0);";
-                            cmd.Parameters.AddWithValue("DataSetsId", importList.First().DataSetsId);
-                            cmd.ExecuteNonQuery();
-                            cmd.Parameters.Clear();
+                            DeleteImportedLines(cmd, importList.First().DataSetsId);
                         }
                         foreach (EditableLedger ledger in importList)
                         {
@@ -181,6 +178,19 @@ namespace Melrivex.Common
                     Database.ExecuteQuery("DELETE FROM Ledger WHERE DATASETSID = " + datasetId, keepCon);
                 }
             }
+        }
+        /// <summary>
+        /// Deletes the data set's lines that have a null or zero JournalId through the caller's
+        /// command, so the delete shares the transaction of the lines that replace them. A zero id
+        /// deletes nothing.
+        /// </summary>
+        internal static void DeleteImportedLines(SQLiteCommand cmd, int dataSetsId)
+        {
+            if (dataSetsId == 0) return;
+            cmd.CommandText = "DELETE FROM Ledger WHERE DATASETSID = @DataSetsId AND (JOURNALID IS NULL OR JOURNALID = 0);";
+            cmd.Parameters.AddWithValue("DataSetsId", dataSetsId);
+            cmd.ExecuteNonQuery();
+            cmd.Parameters.Clear();
         }
         public void DeleteLedgerFromJournal(int? journalId, bool keepCon = false)
         {

@@ -325,6 +325,12 @@ namespace Melrivex.Common
                 {
                     using (System.Data.SQLite.SQLiteTransaction trans = con.BeginTransaction())
                     {
+                        // Without a saved journal, the dataset's imported lines are deleted first,
+                        // in this transaction, so a failed insert leaves them in place.
+                        if ((journal == null || journal.Id == 0) && importList.Count != 0)
+                        {
+                            EditableLedgerRepository.DeleteImportedLines(command, importList[0].DataSetsId);
+                        }
                         foreach (var item in importList)
                         {
                             // Zero balances are skipped unless includeNulls is set. The
@@ -422,8 +428,7 @@ namespace Melrivex.Common
 
             if (delta == decimal.Zero && isSingleDataset && isSingleJournal)
             {
-                //no need to use transactions, can delete/add in two actions
-                DeleteLedgerFromDataSet(importList.FirstOrDefault().DataSetsId, false, true);
+                // InsertList deletes the dataset's imported lines in the transaction of its inserts.
                 return InsertList(importList);
 
             }
