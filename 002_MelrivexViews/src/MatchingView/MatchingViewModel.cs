@@ -444,13 +444,13 @@ namespace Melrivex.Views.MatchingView
             if (source == null)
                 return false;
 
+            if (source.LineId == 1)
+                return false;
+
             Sorting dest = dropInfo.TargetItem as Sorting;
             if (dest == null)
             {
                 if (source.Type == LineType.Header)//source is a header
-                    return false;
-
-                if (source.LineId == 1)
                     return false;
 
                 return true;
@@ -463,9 +463,6 @@ namespace Melrivex.Views.MatchingView
                 return false;
 
             if (dest.COAId == 33200)//dest is RE Child
-                return false;
-
-            if (source.LineId == 1)
                 return false;
 
             if (source.Type == LineType.Header)
