@@ -97,6 +97,10 @@ namespace Melrivex
             }
             catch (Exception ex)
             {
+                // The previous file is already disposed, so the menus are left as Close leaves them.
+                IsActiveFile = false;
+                StopSpinner();
+                CheckForEntities();
                 await DialogManager.ShowMessageAsync(this, "Error", "Cannot open file, " + ex.Message, MessageDialogStyle.Affirmative);
             }
         }
