@@ -582,8 +582,17 @@ namespace Melrivex.Views.ReportsView
             // IsLoading brackets the asynchronous layout pass over viewModel.sorting.
             viewModel.IsLoading = true;
 
-            var service = new ReportLayoutService();
-            await service.ApplyLayoutRules(viewModel.sorting);
+            try
+            {
+                var service = new ReportLayoutService();
+                await service.ApplyLayoutRules(viewModel.sorting);
+            }
+            catch (Exception ex)
+            {
+                AppState.Report(ex);
+                if (AppState.MainWindow != null)
+                    DialogManager.ShowMessageAsync(AppState.MainWindow, "Error", "Failed to perform action: " + ex.Message);
+            }
 
             viewModel.IsLoading = false;
         }
