@@ -499,8 +499,8 @@ class PolicyViewModel : ViewModelBase, GongSolutions.Wpf.DragDrop.IDropTarget
                 // InsertIndex counts positions before the removal. Moving down from 0 to
                 // InsertIndex 3 gives 2, because removing item 0 shifts later slots up by one.
                 // Moving up from 3 to InsertIndex 1 stays 1, because the removal happens after
-                // that slot.
-                int insertIndex = dropInfo.InsertIndex - (dropInfo.DragInfo.SourceIndex > dropInfo.InsertIndex ? 0 : 1);
+                // that slot. Dropping 1 at InsertIndex 1 (below the item above) stays 1.
+                int insertIndex = dropInfo.InsertIndex - (dropInfo.DragInfo.SourceIndex >= dropInfo.InsertIndex ? 0 : 1);
                 // An index equal to Count means the paragraph was dropped after the last item.
                 if (insertIndex == Paragraphs.Count)
                 {
