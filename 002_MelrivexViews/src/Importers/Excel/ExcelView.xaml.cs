@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 namespace Melrivex.Views.Importers.Excel
 {
-  public partial class ExcelView : UserControl
+  public partial class ExcelView : UserControl, INotifyPropertyChanged
   {
 
 
