@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Melrivex.Common;
+using Melrivex.Views.PoolAllocation;
 using Melrivex.Views.PoolManagement;
 using Xunit;
 
@@ -268,10 +269,9 @@ namespace Melrivex.Tests
                 var year = years.Single(y => y.Year == allocatedIn);
                 var asset = AddAsset(AddGroup(entity, "Plant"), "Lathe", DepreciationMethod.PrimeCost, 0.2m);
 
-                // PoolAllocationViewModel.RefreshAssets, then AllocateCommand's AssignPool for each side and BulkUpdate.
-                var groupIds = new AssetGroupRepository().Find(new { year.EntityId }, false).Select(g => g.Id).ToArray();
-                var assets = new AssetRepository().Find(new { AssetGroupId = groupIds }, false).ToList();
-                assets.AddYearFilter(year);
+                // PoolAllocationViewModel.RefreshAssets lists the unpooled asset, then AllocateCommand's AssignPool for each side and BulkUpdate.
+                var assets = new PoolAllocationViewModel(null, year).Assets.ToList();
+                Assert.Equal("Lathe", assets.Single().Name);
                 foreach (var group in assets.SelectMany(a => new[] { a.Taxation, a.Accounting }))
                 {
                     group.DepreciationPool = DepreciationPool.GeneralPool;

@@ -129,12 +129,13 @@ public class PoolAllocationViewModel : ViewModelBase
         // Filter the list
         if (AllocateTaxation == true)
         {
+            // Unpooled assets always qualify, as in AssignPool.
             // Pooled assets qualify by the year they entered the pool. Assets pooled from the start
             // (the Pool method) use CommenceCalculationYear instead. Both hold year Ids: with Year.Id
             // 3, a Pool method asset with CommenceCalculationYear 3 passes whatever its
             // YearEnteredPool is.
-            list = list.Where(a => a.Taxation.DepreciationPool != DepreciationPool.NotSelected
-                                    && (
+            list = list.Where(a => a.Taxation.DepreciationPool == DepreciationPool.NotSelected
+                                    || (
                                             (a.Taxation.DepreciationMethod != DepreciationMethod.PrimeCostImmediateWrite && a.Taxation.YearEnteredPool == Year.Id)
                                             ||
                                             (a.Taxation.DepreciationMethod == DepreciationMethod.PrimeCostImmediateWrite && a.Taxation.CommenceCalculationYear == Year.Id)
@@ -147,8 +148,8 @@ public class PoolAllocationViewModel : ViewModelBase
         // accounting. With neither set, no pool filter applies.
         if (AllocateAccounting == true)
         {
-            list = list.Where(a => a.Accounting.DepreciationPool != DepreciationPool.NotSelected
-                                    && (
+            list = list.Where(a => a.Accounting.DepreciationPool == DepreciationPool.NotSelected
+                                    || (
                                             (a.Accounting.DepreciationMethod != DepreciationMethod.PrimeCostImmediateWrite && a.Accounting.YearEnteredPool == Year.Id)
                                             ||
                                             (a.Accounting.DepreciationMethod == DepreciationMethod.PrimeCostImmediateWrite && a.Accounting.CommenceCalculationYear == Year.Id)
