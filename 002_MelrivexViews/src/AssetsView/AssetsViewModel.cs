@@ -276,6 +276,10 @@ namespace Melrivex.Views.AssetsView
 					// assets
 					this.Assets = new ObservableCollection<Asset>(this.assetRepository.FindPOCO(new { AssetGroupId = this._selectedAssetGroup.Id }, false).AttachPOCO());
 				}
+				else
+				{
+					this.Assets = null;
+				}
 
 				this.OnPropertyChanged("selectedAssetGroup");
 			}
