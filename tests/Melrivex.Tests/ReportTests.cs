@@ -132,6 +132,16 @@ namespace Melrivex.Tests
                 Assert.Equal(new[] { 500m, 600m, 0.6m, 100m }, balances(report.ProfitAndLoss, "Wages"));
                 Assert.Equal(new[] { 300m, 400m, 0.4m, -100m }, balances(report.BalanceSheet, "Cash at Bank"));
                 Assert.Equal(new[] { -300m, -400m, -0.4m, -100m }, balances(report.BalanceSheet, "Current Year Earnings"));
+
+                // Reports.LoadDataBase then shows or hides the sub-report sheets: a 1.2 report's notes are on "Policies",
+                // hidden with the excluded Notes sub-report before the stand-in's sheet fails to be released.
+                subReports.Single(s => s.SubReport.Name == "Notes").IsIncluded = false;
+                var workbook = new Excel.ApplicationClass().Workbooks.Add();
+                foreach (var name in new[] { "Notes", "Policies" }) workbook.Worksheets.Add().Name = name;
+                var refresh = new ExcelAddin.Common.Reports();
+                typeof(ExcelAddin.Common.Reports).GetProperty("ReportVersion", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(refresh, new Version(1, 2));
+                Assert.Throws<TargetInvocationException>(() => typeof(ExcelAddin.Common.Reports).GetMethod("ShowHideSubReports", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(refresh, new object[] { workbook, report }));
+                Assert.Equal(Excel.XlSheetVisibility.xlSheetHidden, workbook.Worksheets["Policies"].Visible);
             }
         }
 

@@ -830,15 +830,14 @@ namespace ExcelAddin.Common
 							worksheet.Visible = Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetHidden;
 						}
 
-						// After 1.2 an empty Notes sheet stays hidden even when included. Only
-						// versions strictly greater than 1.2 do this, while CreateMainReport uses
-						// >= 1.2.
-						if ((ReportVersion > new Version(1, 2)) && report.SubReport.Name == "Notes" && !reportData.Notes.Any())
+						// From 1.2, as in CreateMainReport, an empty Notes sheet stays hidden even
+						// when included.
+						if ((ReportVersion >= new Version(1, 2)) && report.SubReport.Name == "Notes" && !reportData.Notes.Any())
 						{
 							worksheet.Visible = Microsoft.Office.Interop.Excel.XlSheetVisibility.xlSheetHidden;
 						}
 
-						if ((ReportVersion > new Version(1, 2)) && report.SubReport.Name == "Notes")
+						if ((ReportVersion >= new Version(1, 2)) && report.SubReport.Name == "Notes")
 						{
 							// The earlier Notes reference is overwritten here without release, and
 							// only the Policies reference is released in the finally block.
