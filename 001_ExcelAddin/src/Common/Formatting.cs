@@ -380,9 +380,8 @@ namespace ExcelAddin.Common
                 // Ignore headers
                 var start = 20;
 
-                // This is a count, not an absolute row, so the last used row is only reached when
-                // the used range starts at row 1.
-                var lastRow = usedRange.Rows.Count - 1;
+                // The last used row is first row plus count minus one.
+                var lastRow = usedRange.Row + usedRange.Rows.Count - 1;
                 for (var rowNo = start; rowNo <= lastRow; rowNo++)
                 {
                     Excel.Range rangeCell = null;
