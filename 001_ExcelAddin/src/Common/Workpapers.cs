@@ -275,9 +275,6 @@ namespace ExcelAddin.Common
             Excel.Range deleteRange = null;
             var stateDescription = new StringBuilder();
 
-            // Turn off for performance
-            Utils.DisableExcel();
-
             // Setup Melrivex data-connection
             Utils.SetMelrivexConnection(workbook);
 
@@ -294,6 +291,9 @@ namespace ExcelAddin.Common
 
             try
             {
+                // Turn off for performance
+                Utils.DisableExcel();
+
                 var missing = Type.Missing;
 
                 // Get data 
