@@ -71,9 +71,9 @@ namespace ExcelAddin.Views
         {
             get
             {
-                // More than one entity is needed; the list always holds the blank entry added in
-                // ReloadData, so one real entity gives a count of two.
-                return !entities.IsEmpty() && entities.Count() > 1;
+                // More than one real entity is needed; the list also holds the blank entry added
+                // in ReloadData.
+                return !entities.IsEmpty() && entities.Count() > 2;
             }
         }
         public string fileName
