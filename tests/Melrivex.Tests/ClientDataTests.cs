@@ -288,6 +288,14 @@ namespace Melrivex.Tests
                 // DeleteRuleCommand: the rule goes and the others close up.
                 Assert.True(rules.Delete(rule));
                 Assert.Equal(Enumerable.Range(1, rules.ReadAll().Count()), rules.ReadAll().Select(r => r.SortOrder).OrderBy(o => o));
+                // DeleteRuleCommand on a rule just added to the grid: the selection moving off it does not save it.
+                var added = new MatchingRule { IsUserCreated = true, SortOrder = rule.SortOrder, ClassificationId = "X", CompareString = "7-", MatchType = MatchType.AccountNumber, MatchMode = "Begins With", COAId = 72000 };
+                var shown = (ObservableCollection<MatchingRule>)viewModel.GetType().GetProperty("Rules").GetValue(viewModel);
+                shown.Add(added);
+                viewModel.GetType().GetProperty("selectedRule").SetValue(viewModel, added);
+                ((System.Windows.Input.ICommand)viewModel.GetType().GetProperty("DeleteRuleCommand").GetValue(viewModel)).Execute(added);
+                viewModel.GetType().GetProperty("selectedRule").SetValue(viewModel, shown.First());
+                Assert.DoesNotContain(rules.ReadAll(), r => r.CompareString == "7-");
             }
         }
 

@@ -90,13 +90,14 @@ namespace Melrivex.Views.MatchingRulesView
 
         /// <summary>
         /// Saving happens only on a previousSelectedRule change. The first selection has no
-        /// previous rule (null), so nothing is saved.
+        /// previous rule (null), so nothing is saved; nor is a rule that has left Rules, deleted
+        /// or replaced by a reload.
         /// </summary>
         private void PropertyChangedHandler(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "previousSelectedRule")
             {
-                if(previousSelectedRule != null)
+                if(previousSelectedRule != null && Rules.Contains(previousSelectedRule))
                 {
                     UpdateRecord(previousSelectedRule);
                 }
