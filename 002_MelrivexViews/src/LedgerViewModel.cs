@@ -82,9 +82,10 @@ namespace Melrivex.Views
 
         public void ShowDifference()
         {
-            // Takes the current rows, including any edits, as the imported set before Ledger is
-            // replaced.
-            ImportedLedgers = Ledger.ToList();
+            // While the imported rows are shown, takes them, including any edits, as the imported
+            // set before Ledger is replaced. Difference rows on screen are never taken as imports.
+            if (ShowingImported)
+                ImportedLedgers = Ledger.ToList();
 
             var repository = new LedgerRepository();
             List<Ledger> combined = new List<Ledger>();

@@ -201,9 +201,15 @@ namespace Melrivex.Tests
                 // LoadDataCommand's confirmation (LedgerView): the difference view zeroes a stored account that the import lacks.
                 var imported = Import.GetAPILedgers(dataset).Result.Where(l => l.DisplayAccountNo != "6-1000").ToList();
                 var viewModel = Activator.CreateInstance(typeof(Melrivex.Views.ExcelInteractions).Assembly.GetType("Melrivex.Views.LedgerViewModel"), imported, dataset.Id, null);
-                ((System.Windows.Input.ICommand)viewModel.GetType().GetProperty("ToggleViewCommand").GetValue(viewModel)).Execute(null);
+                var toggle = (System.Windows.Input.ICommand)viewModel.GetType().GetProperty("ToggleViewCommand").GetValue(viewModel);
+                toggle.Execute(null);
                 var difference = (ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel);
                 Assert.Equal(-200m, difference.Single().Balance);
+                // A second click on the difference view shows the same, and the imported view still the imports.
+                toggle.Execute("Difference");
+                Assert.Equal(-200m, ((ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel)).Single().Balance);
+                toggle.Execute("Imported");
+                Assert.Equal(imported.Count, ((ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel)).Count);
             }
         }
 
