@@ -523,8 +523,10 @@ namespace Melrivex.Views.DataSetsDetail
                 try
                 {
                     await Task.Run(() => new AutoJournalService(_viewModel.DataSet).Execute(progress));
-                    // Runs after the await on the UI context, once the service has finished.
+                    // Runs after the await on the UI context, once the service has finished. The
+                    // balances are refreshed too, so they include the new journals.
                     _viewModel.RefreshJournals();
+                    _viewModel.RefreshLedgersAndAccounts();
                 }
                 finally
                 {
