@@ -179,7 +179,7 @@ namespace Melrivex.Views.DataSetsDetail
                 // dataset is chosen.
                 if (DataSet.Source != null && DataSet.SourceId != 0)
                 {
-                    if (Ledgers.IsEmpty() && DataSet.Source.APIType != APIType.File)
+                    if (!ledgerRepository.Find(new { DataSetsId = DataSet.Id }).Any(l => l.JournalId.IsNullOrZero()) && DataSet.Source.APIType != APIType.File)
                     {
                         return "Click the 'Load Data' button below to import your trial balance";
                     }
