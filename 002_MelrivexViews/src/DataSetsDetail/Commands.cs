@@ -308,9 +308,10 @@ namespace Melrivex.Views.DataSetsDetail
                     {
                         var confirm = new ConfirmImportMethod(ViewModel.ConfirmationMethod);
                         // Pending edits to the dataset are committed and saved before the reimport
-                        // runs.
+                        // runs, and the edit is reopened so Cancel can still roll back later edits.
                         ViewModel.DataSet.EndEdit();
                         ViewModel.dataSetsRepository.Save(ViewModel.DataSet);
+                        ViewModel.DataSet.BeginEdit();
 
                         var importSucess = await Import.ImportAPIMetroUI(ViewModel.DataSet, ViewModel.Window, confirm);
                         // The view is updated only when the import reports success.
