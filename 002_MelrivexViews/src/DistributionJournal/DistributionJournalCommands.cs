@@ -231,6 +231,9 @@ namespace Melrivex.Views.DistributionJournal
                 // Nothing is stored until Save runs.
                 _viewModel.SetupDistributionAccount(lines);
                 _viewModel.SetupJournalLines(lines);
+                // As in DeleteLineCommand, the totals are not recalculated by the collection
+                // change, so the removed lines' totals are cleared here.
+                _viewModel.CalculateTotals();
             }
             catch (Exception ex)
             {
