@@ -22,9 +22,9 @@ namespace Melrivex.Views.AccountDetailView
                 ExportInfo info = new ExportInfo();
 
                 string period = null;
-                // The period line is built only with more than one ledger, from the first ledger's
-                // data set. A failed lookup leaves period null and the third header row blank.
-                if (ViewModel.Ledgers != null && ViewModel.Ledgers.Count() > 1)
+                // The period line is built from the first ledger's data set, so it needs at least
+                // one ledger. A failed lookup leaves period null and the third header row blank.
+                if (ViewModel.Ledgers != null && ViewModel.Ledgers.Any())
                 {
                     try
                     {
