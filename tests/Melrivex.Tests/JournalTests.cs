@@ -47,6 +47,13 @@ namespace Melrivex.Tests
                 Assert.Equal(150m, accounts.Single(a => a.AccountNo == "6-1000").Balance);
                 Assert.Equal(-150m, accounts.Single(a => a.AccountNo == "2-1000").Balance);
 
+                // EditJournalCommand, a line deleted and the other changed, then CancelJournalCommand: the stored lines come back.
+                var screen = new Melrivex.Views.Journals.JournalViewModel(stored, null);
+                screen.DeleteJournalLineCommand.Execute(stored.OwnedLedgers[1]);
+                stored.OwnedLedgers[0].Balance = 90m;
+                screen.CancelJournalCommand.Execute(null);
+                Assert.Equal(new[] { 150m, -150m }, stored.OwnedLedgers.Select(l => l.Balance));
+
                 // DeleteJournalCommand: the journals left are renumbered.
                 var second = new Journal(dataset) { JournalNo = "JN2", Memo = "Reversal", OwnedLedgers = new ObservableCollection<EditableLedger>() };
                 new JournalRepository().Save(second);

@@ -22,8 +22,9 @@ namespace Melrivex.Views.Journals
 
         private void JournalScreen_Closing(object sender, CancelEventArgs e)
         {
-            // A journal still in edit mode was not saved, so its old values are put back.
-            viewModel.journal.CancelEdit();
+            // A journal still in edit mode was not saved, so its old values and lines are put
+            // back.
+            viewModel.CancelEdit();
         }
 
         private void DataGrid_GotFocus(object sender, RoutedEventArgs e)
