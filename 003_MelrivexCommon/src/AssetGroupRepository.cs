@@ -84,15 +84,13 @@ namespace Melrivex.Common
             parameters.Add("DepreciationType", type);
             parameters.Add("Year", year.Id);
 
-            // The asset group filter takes precedence: when groups are given, poolsOnly is
-            // ignored.
             if (assetGroups != null)
             {
                 sql += @" AND
                     ag.Id in @AssetGroupIds ";
                 parameters.Add("AssetGroupIds", assetGroups.Select(ag => ag.Id).ToArray());
             }
-            else if (poolsOnly)
+            if (poolsOnly)
             {
                 sql += @" AND 
                     r.DepreciationPool <> @Pool ";

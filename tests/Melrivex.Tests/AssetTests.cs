@@ -302,7 +302,8 @@ namespace Melrivex.Tests
             {
                 var entity = ClientDataTests.AddEntity("Assets Pty Ltd");
                 var year = AddYear(entity, 2022);
-                AddAsset(AddGroup(entity, "Plant"), "Lathe", DepreciationMethod.PrimeCost, 0.2m);
+                var plant = AddGroup(entity, "Plant");
+                AddAsset(plant, "Lathe", DepreciationMethod.PrimeCost, 0.2m);
                 AddAsset(AddGroup(entity, "Office"), "Desk", DepreciationMethod.Pool, 0, DepreciationPool.GeneralPool, cost: 4000);
 
                 // AssetsViewModel -> Wrapper(new DepreciationReport(entity, year)) -> report type chosen -> ExportExcelCommand.
@@ -315,6 +316,12 @@ namespace Melrivex.Tests
                 var rows = Enumerable.Range(0, info.Content.GetLength(0)).ToList();
                 Assert.Equal(names, string.Join("|", rows.Select(r => info.Content[r, 1])));
                 Assert.Equal((decimal)totalDepr, info.Content[rows.Last(), deprColumn]);
+
+                // Plant, holding only the prime-cost Lathe, picked as the asset group: a pooling report still lists only pooled assets.
+                report.AssetGroupFilter = plant;
+                info = new DepreciationReportRepository().GetExportInfo(report);
+                rows = Enumerable.Range(0, info.Content.GetLength(0)).ToList();
+                Assert.Equal(names.StartsWith("General Pool") ? "Grand Total" : "Plant|Lathe|Total Plant||Grand Total", string.Join("|", rows.Select(r => info.Content[r, 1])));
             }
         }
 
