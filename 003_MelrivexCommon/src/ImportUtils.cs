@@ -419,11 +419,11 @@ namespace Melrivex.Common
                     c = "O"; //Other
                     break;
             }
-            // Substring(0, 2) throws on a one-character account number, because the empty check
-            // above only rules out length 0. If the prefix fails to parse, accWholeNo stays 0 and
-            // the override does not apply.
+            // A one-character account number has no two-digit prefix, so its single digit is
+            // parsed and stays below 95. If the prefix fails to parse, accWholeNo stays 0 and the
+            // override does not apply.
             int accWholeNo = 0;
-            Int32.TryParse(accountno.Substring(0, 2), out accWholeNo);
+            Int32.TryParse(accountno.Substring(0, Math.Min(2, accountno.Length)), out accWholeNo);
             if (accWholeNo >= 95)
             {
                 c = "E";

@@ -81,6 +81,13 @@ namespace Melrivex.Tests
                 var ledger = new LedgerRepository().Find(new { DataSetsId = dataset.Id }).OrderBy(l => l.AccountNo).Select(l => (l.AccountNo, l.ClassificationId, l.Balance));
                 Assert.Equal(new[] { ("6-1000", "A", 500m), ("8-1000", "L", -500m) }, ledger);
                 Assert.Equal(new[] { "6-1000", "8-1000" }, new AccountsRepository().Find(new { SourceId = dataset.SourceId }).Select(a => a.AccountNo).OrderBy(n => n));
+
+                // ClassifyCommand on a Xero trial balance: a one-character number takes its digit's class and the rows after it are classified too.
+                var import = (ExcelAddin.Views.ExcelImportViewModel)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(ExcelAddin.Views.ExcelImportViewModel));
+                import.ledgers = new System.Collections.ObjectModel.ObservableCollection<EditableLedger>(new[] { "5", "960" }.Select(n => new EditableLedger { DisplayAccountNo = n }));
+                import.accountSystem = AccountSystem.Xero;
+                ((System.Windows.Input.ICommand)Activator.CreateInstance(typeof(ExcelAddin.Views.ExcelImportViewModel).Assembly.GetType("ExcelAddin.Views.ExcelImportCommands.ClassifyCommand"), import)).Execute(null);
+                Assert.Equal(new[] { "O", "E" }, import.ledgers.Select(l => l.ClassificationId));
             }
         }
 
