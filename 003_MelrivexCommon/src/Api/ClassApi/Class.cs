@@ -80,10 +80,10 @@ namespace Melrivex.Common.Api.ClassApi
 
             foreach (var item in res)
             {
-                // AccountNo is not copied, so every imported row has a null AccountNo.
                 returnData.Add(new Ledger()
                 {
                     DataSetsId = dataset.Id,
+                    DisplayAccountNo = item.AccountNo,
                     AccountName = item.AccountName,
                     ClassificationId = item.ClassificationId,
                     Balance = item.Balance
