@@ -481,8 +481,11 @@ namespace Melrivex.Common
 
             var datasets = dsRepo.GetChildDataSets(dataset).ToList();
             // Lines from exported journals are left out, so the summary counts only original
-            // imports and journals not yet exported.
-            var ledgers = this.Find(new { DataSetsId = datasets.Select(d => d.Id).ToList(), AccountNo = line.OwnedAccounts.Select(a => a.AccountNo).ToArray() }).Where(l => l.Journal == null ? true : !l.Journal.IsExported).ToList();
+            // imports and journals not yet exported. Find leaves Journal null, so the journals
+            // are attached first.
+            var ledgers = this.Find(new { DataSetsId = datasets.Select(d => d.Id).ToList(), AccountNo = line.OwnedAccounts.Select(a => a.AccountNo).ToArray() }).ToList();
+            AttachJournals(ledgers);
+            ledgers = ledgers.Where(l => l.Journal == null ? true : !l.Journal.IsExported).ToList();
 
             System.Collections.Generic.List<Ledger> result = new System.Collections.Generic.List<Ledger>();
 

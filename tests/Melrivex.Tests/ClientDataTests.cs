@@ -349,6 +349,14 @@ namespace Melrivex.Tests
                 var balances = new GeneralLedgerService().ClientBalances(group.Id, ConsolidationMode.ConsolidatedBalances).ToList();
                 Assert.Equal(5, balances.Count);
                 Assert.Equal(0m, balances.Sum(b => b.Balance));
+
+                // A journal of 100 on wages posted to the child's source: Show Ledger on the group's wages line leaves its lines out.
+                var journal = new Journal(child) { JournalNo = "JN1", Memo = "Accrued wages", IsExportable = true, IsExported = true, OwnedLedgers = new ObservableCollection<EditableLedger> {
+                    new EditableLedger { DataSetsId = child.Id, DisplayAccountNo = "6-1000", AccountName = "Wages", ClassificationId = "X", Balance = 100m },
+                    new EditableLedger { DataSetsId = child.Id, DisplayAccountNo = "2-1000", AccountName = "Bank Loan", ClassificationId = "L", Balance = -100m } } };
+                new JournalRepository().Save(journal);
+                var wages = new LineRepository().FindById(new AccountsRepository().ReadAll().Single(a => a.AccountNo == "6-1000").LineId.Value);
+                Assert.Equal(200m, new LedgerRepository().GetConsolidatedSummary(group, wages).Single().Balance);
             }
         }
 
