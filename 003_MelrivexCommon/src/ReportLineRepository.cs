@@ -275,7 +275,7 @@ namespace Melrivex.Common
                                                 }
                                                 else if (latest == decimal.Zero)
                                                 {
-                                                    balance = var > decimal.One ? 1 : -1;
+                                                    balance = var > decimal.Zero ? 1 : -1;
                                                 }
                                                 else
                                                 {

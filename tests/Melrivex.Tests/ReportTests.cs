@@ -55,7 +55,7 @@ namespace Melrivex.Tests
             ImportTrialBalance(entity, "FY2024", "2024-06-30", ("R", "Sales", -1000m), ("X", "Wages", 600m), ("A", "Cash at Bank", 400m));
 
         private static DataSet PriorYear(Entity entity) =>
-            ImportTrialBalance(entity, "FY2023", "2023-06-30", ("R", "Sales", -800m), ("X", "Wages", 500m), ("A", "Cash at Bank", 300m));
+            ImportTrialBalance(entity, "FY2023", "2023-06-30", ("R", "Sales", -800m), ("X", "Wages", 500m), ("A", "Cash at Bank", 300m), ("X", "Rounding", -0.5m), ("X", "Sundries", 0.5m));
 
         [Fact]
         public void TemplateIsCopiedGivenColumnsSavedAndSavedAs()
@@ -119,6 +119,7 @@ namespace Melrivex.Tests
                 columns.Add(ReportColumn.Create(template.Id, true));
                 columns.Add(ReportColumn.Create(template.Id, false, "% of Sales"));
                 columns.Add(ReportColumn.Create(template.Id, false, "Variance"));
+                columns.Add(ReportColumn.Create(template.Id, false, "% Variance"));
                 columns[0].DataSet = prior;
                 columns[1].DataSet = current;
                 new ReportTemplatesRepository().Save(template, columns, layout, subReports, policies, depreciation);
@@ -127,11 +128,13 @@ namespace Melrivex.Tests
                 var report = new ExcelReportData(new ReportColumnRepository().ReadTemplateColumns(template.Id, new Division[0]).OrderBy(c => c.SortOrder).ToList(),
                     layout, subReports, new EntityTypeRepository().Find(new { Name = "Company" }).Single(), template.UseTradingAccounts);
 
-                Func<IEnumerable<ReportLine>, string, decimal[]> balances = (lines, name) => lines.Single(l => l.Type == LineType.Line && l.AccountName == name).Balances;
+                Func<IEnumerable<ReportLine>, string, decimal[]> balances = (lines, name) => lines.Single(l => l.Type == LineType.Line && l.AccountName == name).Balances.Take(4).ToArray();
                 Assert.Equal(new[] { -800m, -1000m, -1m, -200m }, balances(report.ProfitAndLoss, "Sales"));
                 Assert.Equal(new[] { 500m, 600m, 0.6m, 100m }, balances(report.ProfitAndLoss, "Wages"));
                 Assert.Equal(new[] { 300m, 400m, 0.4m, -100m }, balances(report.BalanceSheet, "Cash at Bank"));
                 Assert.Equal(new[] { -300m, -400m, -0.4m, -100m }, balances(report.BalanceSheet, "Current Year Earnings"));
+                // % Variance where this year is nil takes the sign of the variance, even one between 0 and 1.
+                Assert.Equal(new[] { 1m, -1m }, new[] { "Rounding", "Sundries" }.Select(n => report.ProfitAndLoss.Single(l => l.Type == LineType.Line && l.AccountName == n).Balances[4]));
 
                 // Reports.LoadDataBase then shows or hides the sub-report sheets: a 1.2 report's notes are on "Policies",
                 // hidden with the excluded Notes sub-report before the stand-in's sheet fails to be released.
