@@ -18,10 +18,9 @@ namespace Melrivex.Common
         /// </summary>
         public static void CreateDatabase(string fileName)
         {
-            // Path.GetExtension keeps the case of the name and the comparison is ordinal. So only
-            // a lowercase ".rep" passes, and "x.REP" is rejected. A name with no extension gives
-            // an empty string and is rejected too.
-            if (Path.GetExtension(fileName) != ".rep")
+            // The extension is compared ignoring case, so "x.REP" and "x.Rep" pass. A name with no
+            // extension gives an empty string and is rejected.
+            if (!string.Equals(Path.GetExtension(fileName), ".rep", StringComparison.OrdinalIgnoreCase))
             {
                 throw new ArgumentException("File save location must have a .Rep file extension");
             }

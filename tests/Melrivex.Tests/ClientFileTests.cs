@@ -21,6 +21,11 @@ namespace Melrivex.Tests
         public void CreateRejectsAFileWithoutTheRepExtension()
         {
             Assert.Throws<System.ArgumentException>(() => Creation.CreateDatabase(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "client.xlsx")));
+            // File > New on "Acme.REP": the extension's case does not matter.
+            var upper = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".REP");
+            Creation.CreateDatabase(upper);
+            Database.Dispose();
+            System.IO.File.Delete(upper);
         }
 
         [Fact]
