@@ -235,6 +235,13 @@ namespace Melrivex.Tests
                 Assert.Equal(new[] { 300m, -300m }, journals.Single(j => j.JournalType == JournalType.Depreciation).AttachOwnedLedgers().Select(l => l.Balance));
                 Assert.Equal(3, journals.Single(j => j.JournalType == JournalType.Distribution).AttachOwnedLedgers().Count);
 
+                // The accounts the journals opened are matched and the depreciation journal deleted: the next run posts the 300
+                // again first, so the 6,000 of profit is shared net of it.
+                new MatchingRuleRepository().ApplyMatching();
+                new JournalRepository().Delete(journals.Single(j => j.JournalType == JournalType.Depreciation));
+                new Common.Services.AutoJournals.AutoJournalService(dataset).Execute();
+                Assert.Equal(new[] { -3420m, -2280m, 5700m }, new JournalRepository().Find(new { DataSetsId = dataset.Id, JournalType = JournalType.Distribution }).Single().AttachOwnedLedgers().Select(l => l.Balance));
+
                 // CopyAutoJournalsCommand into the next year's dataset.
                 var next = new DataSet(dataset.Entity) { Name = "FY2024", PeriodStartDate = "2023-07-01", PeriodEndDate = "2024-06-30", SourceId = dataset.SourceId };
                 new DataSetsRepository().Save(next);

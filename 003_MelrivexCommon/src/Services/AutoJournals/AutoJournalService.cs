@@ -6,7 +6,8 @@ using System.Threading;
 namespace Melrivex.Common.Services.AutoJournals
 {
     /// <summary>
-    /// Runs the distribution generator, then the depreciation generator, over one dataset.
+    /// Runs the depreciation generator first, then the distribution generator, over one dataset,
+    /// so the profit shared out is net of this run's depreciation.
     /// </summary>
     public class AutoJournalService
     {
@@ -16,8 +17,8 @@ namespace Melrivex.Common.Services.AutoJournals
         {
             services = new List<IAutoJournalService>
             {
-                new DistributionJournalService(dataset),
-                new DepreciationJournalService(dataset)
+                new DepreciationJournalService(dataset),
+                new DistributionJournalService(dataset)
             };
         }
 
