@@ -74,7 +74,7 @@ namespace Melrivex.Common
 		/// Restores every read-write property from the snapshot; without a prior BeginEdit nothing
 		/// is restored.
 		/// </summary>
-		public void CancelEdit()
+		public virtual void CancelEdit()
 		{
 			ChangesMade = false;
 

@@ -400,6 +400,18 @@ namespace Melrivex.Common
             return OwnedLedgers;
         }
 
+        /// <summary>
+        /// The snapshot restores the journal's own fields only, so a stored journal's lines are
+        /// read back from the file.
+        /// </summary>
+        public override void CancelEdit()
+        {
+            var stored = IsEditing && Id != 0;
+            base.CancelEdit();
+            if (stored)
+                AttachOwnedLedgers();
+        }
+
         public override string ToString()
         {
             return "Journal #" + this.JournalNo;

@@ -24,7 +24,7 @@ namespace Melrivex.Views.Journals
         {
             // A journal still in edit mode was not saved, so its old values and lines are put
             // back.
-            viewModel.CancelEdit();
+            viewModel.journal.CancelEdit();
         }
 
         private void DataGrid_GotFocus(object sender, RoutedEventArgs e)

@@ -77,19 +77,6 @@ namespace Melrivex.Views.Journals
             OnPropertyChanged(nameof(TotalDebit));
             OnPropertyChanged(nameof(TotalCredit));
         }
-
-        /// <summary>
-        /// Puts back the old values of a journal still in edit mode. CancelEdit restores the
-        /// journal's own fields only, so a stored journal's lines are read back from the file.
-        /// </summary>
-        public void CancelEdit()
-        {
-            if (!journal.IsEditing)
-                return;
-            journal.CancelEdit();
-            if (journal.Id != 0)
-                journal.AttachOwnedLedgers();
-        }
     }
 
     /// <summary>
@@ -132,7 +119,7 @@ namespace Melrivex.Views.Journals
 
         public override void Execute(object parameter)
         {
-            ViewModel.CancelEdit();
+            ViewModel.journal.CancelEdit();
             ViewModel.Window?.Close();
         }
     }
