@@ -170,6 +170,14 @@ namespace Melrivex.Views.DataSetsDetail
 
         public CollectionViewSource DataSetsViewSource { get; set; }
         
+        /// <summary>
+        /// True when the file holds imported lines for this dataset, the lines that no journal owns.
+        /// </summary>
+        private bool HasImportedLedgers
+        {
+            get { return ledgerRepository.Find(new { DataSetsId = DataSet.Id }).Any(l => l.JournalId.IsNullOrZero()); }
+        }
+
         public string LoadMessage
         {
             get
@@ -179,7 +187,7 @@ namespace Melrivex.Views.DataSetsDetail
                 // dataset is chosen.
                 if (DataSet.Source != null && DataSet.SourceId != 0)
                 {
-                    if (!ledgerRepository.Find(new { DataSetsId = DataSet.Id }).Any(l => l.JournalId.IsNullOrZero()) && DataSet.Source.APIType != APIType.File)
+                    if (DataSet.Source.APIType != APIType.File && !HasImportedLedgers)
                     {
                         return "Click the 'Load Data' button below to import your trial balance";
                     }
@@ -536,7 +544,7 @@ namespace Melrivex.Views.DataSetsDetail
 
             // The source is stashed only when the dataset has a source and imported ledgers exist.
             // TestForChangeSource treats a null value as nothing to protect.
-            if (DataSet.SourceId != null && DataSet.SourceId != 0 && ledgerRepository.Find(new { DataSetsId = DataSet.Id }).Any(l => l.JournalId.IsNullOrZero()))
+            if (DataSet.SourceId != null && DataSet.SourceId != 0 && HasImportedLedgers)
                 // If we load data the source may change while editing, stash the original source.
                 MostRecentImportedSource = new SourceRepository().FindById(DataSet.SourceId.Value);
             else
