@@ -203,13 +203,13 @@ namespace Melrivex.Tests
                 var viewModel = Activator.CreateInstance(typeof(Melrivex.Views.ExcelInteractions).Assembly.GetType("Melrivex.Views.LedgerViewModel"), imported, dataset.Id, null);
                 var toggle = (System.Windows.Input.ICommand)viewModel.GetType().GetProperty("ToggleViewCommand").GetValue(viewModel);
                 toggle.Execute(null);
-                var difference = (ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel);
-                Assert.Equal(-200m, difference.Single().Balance);
+                Func<ObservableCollection<Ledger>> shown = () => (ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel);
+                Assert.Equal(-200m, shown().Single().Balance);
                 // A second click on the difference view shows the same, and the imported view still the imports.
                 toggle.Execute("Difference");
-                Assert.Equal(-200m, ((ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel)).Single().Balance);
+                Assert.Equal(-200m, shown().Single().Balance);
                 toggle.Execute("Imported");
-                Assert.Equal(imported.Count, ((ObservableCollection<Ledger>)viewModel.GetType().GetProperty("Ledger").GetValue(viewModel)).Count);
+                Assert.Equal(imported.Count, shown().Count);
             }
         }
 
