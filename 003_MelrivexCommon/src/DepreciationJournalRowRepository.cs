@@ -34,23 +34,7 @@ namespace Melrivex.Common
 
             ValidateRows(datasetId, rows);
 
-            var oldRows = Find(new { datasetId }, false);
-
-            var cn = Database.GetOpenConnection();
-
-            using (System.Data.SQLite.SQLiteCommand cmd = new System.Data.SQLite.SQLiteCommand(cn))
-            {
-                using (System.Data.SQLite.SQLiteTransaction trans = cn.BeginTransaction())
-                {
-                    foreach (var row in oldRows)
-                        Delete(row, true, trans);
-                    // Clearing Id makes BulkSave insert every row as new, since the old records
-                    // were just deleted.
-                    rows.ForEach(r => r.Id = 0);
-                    BulkSave(rows, true, trans);
-                    trans.Commit();
-                }
-            }
+            ReplaceRows(Find(new { datasetId }, false), rows);
         }
 
         /// <summary>

@@ -307,6 +307,26 @@ namespace Melrivex.Common
         }
 
         /// <summary>
+        /// Replaces the old rows with the new ones: the old are deleted and the new inserted with
+        /// Id reset to 0, inside one transaction, so a failure leaves the old rows in place.
+        /// </summary>
+        protected void ReplaceRows(IEnumerable<T> oldRows, IEnumerable<T> rows)
+        {
+            var cn = GetConnection();
+
+            using (SQLiteTransaction trans = cn.BeginTransaction())
+            {
+                foreach (var row in oldRows)
+                    Delete(row, true, trans);
+                // Clearing Id makes BulkSave insert every row as new, since the old records were
+                // just deleted.
+                rows.ForEach(r => r.Id = 0);
+                BulkSave(rows, true, trans);
+                trans.Commit();
+            }
+        }
+
+        /// <summary>
         /// Retrieves a given item from the database.
         /// </summary>
         /// <param name="id">Id of item to be retrieved.</param>
