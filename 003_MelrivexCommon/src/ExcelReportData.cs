@@ -349,9 +349,9 @@ namespace Melrivex.Common
 		}
 
 		/// <summary>
-		/// This returns a shallow copy of the line for the COA id, recast as a balance-sheet equity
-		/// line without a note, so the original line is left alone. It returns null if no line has
-		/// that id.
+		/// This returns a shallow copy of the line for the COA id and of its system header, recast
+		/// as a balance-sheet equity line without a note, so the original line is left alone. It
+		/// returns null if no line has that id.
 		/// </summary>
 		private ReportLine GetHeaderForAppropriation(int id, string normalName = null, int natural = 0)
 		{
@@ -363,6 +363,7 @@ namespace Melrivex.Common
 					return null;
 				}
 				line = line.ShallowCopy();
+				line.SystemHeader = line.SystemHeader.ShallowCopy();
 				line.Note = 0;
 				line.IsRolledUpHeader = false;
 				line.SystemHeader.ClassificationId = "E";

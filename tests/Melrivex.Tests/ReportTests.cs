@@ -55,7 +55,7 @@ namespace Melrivex.Tests
             ImportTrialBalance(entity, "FY2024", "2024-06-30", ("R", "Sales", -1000m), ("X", "Wages", 600m), ("A", "Cash at Bank", 400m));
 
         private static DataSet PriorYear(Entity entity) =>
-            ImportTrialBalance(entity, "FY2023", "2023-06-30", ("R", "Sales", -800m), ("X", "Wages", 500m), ("A", "Cash at Bank", 300m), ("X", "Rounding", -0.5m), ("X", "Sundries", 0.5m));
+            ImportTrialBalance(entity, "FY2023", "2023-06-30", ("R", "Sales", -800m), ("X", "Wages", 500m), ("A", "Cash at Bank", 300m), ("X", "Rounding", -0.5m), ("X", "Sundries", 0.5m), ("X", "Income Tax", 100m), ("R", "Interest Received", -100m));
 
         [Fact]
         public void TemplateIsCopiedGivenColumnsSavedAndSavedAs()
@@ -135,6 +135,8 @@ namespace Melrivex.Tests
                 Assert.Equal(new[] { -300m, -400m, -0.4m, -100m }, balances(report.BalanceSheet, "Current Year Earnings"));
                 // % Variance where this year is nil takes the sign of the variance, even one between 0 and 1.
                 Assert.Equal(new[] { 1m, -1m }, new[] { "Rounding", "Sundries" }.Select(n => report.ProfitAndLoss.Single(l => l.Type == LineType.Line && l.AccountName == n).Balances[4]));
+                // The appropriation statement recasts the income tax header as equity on a copy; the profit and loss keeps it.
+                Assert.Equal(Location.ProfitAndLoss, report.ReportLines.Single(l => l.COAId == 76000).AccountAttributes.location);
 
                 // Reports.LoadDataBase then shows or hides the sub-report sheets: a 1.2 report's notes are on "Policies",
                 // hidden with the excluded Notes sub-report before the stand-in's sheet fails to be released.
