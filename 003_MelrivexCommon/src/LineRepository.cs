@@ -147,7 +147,7 @@ namespace Melrivex.Common
                         {
                             // Throws if the unlinked account's AccountNo or AccountName is null,
                             // because of the ToLower calls.
-                            Accounts existingAccount = accounts.Where(a => a.AccountNo != null && a.AccountNo.ToLower() == account.AccountNo.ToLower() && a.AccountName != null && a.AccountName.ToLower() == account.AccountName.ToLower() && a.LineId != 0).FirstOrDefault();
+                            Accounts existingAccount = accounts.Where(a => a.AccountNo != null && a.AccountNo.ToLower() == account.AccountNo.ToLower() && a.AccountName != null && a.AccountName.ToLower() == account.AccountName.ToLower() && !a.LineId.IsNullOrZero()).FirstOrDefault();
                             if (existingAccount != null)
                             {
                                 lineStore = (existingAccount.LineId == null) ? null : lineMasterList.FirstOrDefault(l => l.Id == existingAccount.LineId.Value);

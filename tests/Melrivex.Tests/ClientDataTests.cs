@@ -180,7 +180,10 @@ namespace Melrivex.Tests
                 var dataset = AddDataSet(AddEntity("Clearwater Pty Ltd"), "FY2024", source: source);
 
                 LoadData(dataset);
+                // An account left without a line is linked again to the line of its number and name, not to a new one.
+                Database.ExecuteQuery("UPDATE Accounts SET LineId = NULL WHERE AccountNo = '2-1000'");
                 LoadData(dataset);
+                Assert.Equal(1, Database.ExecuteScalar("SELECT COUNT(*) FROM Lines WHERE AccountNo = '2-1000'"));
 
                 var ledger = new LedgerRepository().Find(new { DataSetsId = dataset.Id }).ToDictionary(l => l.AccountNo, l => l.Balance);
                 // Cash carries its opening balance and every register to June 2024; Sales and Wages only the year's; retained
