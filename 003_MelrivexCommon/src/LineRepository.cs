@@ -196,10 +196,12 @@ namespace Melrivex.Common
                                                 SET AccountNo = DisplayAccountNo
                                                 WHERE (DisplayAccountNo Is Not Null) AND (DisplayAccountNo <> '')";
                         cmd.ExecuteNonQuery();
-                    }
-                    finally
-                    {
                         transaction.Commit();
+                    }
+                    catch
+                    {
+                        transaction.Rollback();
+                        throw;
                     }
                 }
                 result = sortRep.MaintainSorting();
