@@ -21,8 +21,7 @@ namespace Melrivex.Common
 
         public override DepreciationGroup Create(bool keepCon = false)
         {
-            new NotImplementedException("Can't create DepreciationGroup directly, create object in memory and use Save method instead");
-            return null;
+            throw new NotImplementedException("Can't create DepreciationGroup directly, create object in memory and use Save method instead");
         }
 
         public override void AttachRelatedObjects(DepreciationGroup item, bool keepCon = false)

@@ -14,10 +14,8 @@ namespace Melrivex.Common
 
         public override DepreciationRecord Create(bool keepCon = false)
         {
-            // The exception is constructed but never thrown, so callers always get null.
-            new NotImplementedException(
+            throw new NotImplementedException(
                 "Can't create DepreciationRecord directly, create object in memory and use Save method");
-            return null;
         }
 
         public override void AttachRelatedObjects(DepreciationRecord item, bool keepCon = false)

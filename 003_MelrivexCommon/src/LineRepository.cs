@@ -66,9 +66,7 @@ namespace Melrivex.Common
 
         public override Line Create(Boolean keepCon = false)
         {
-            // The exception is created but never thrown, so callers just get null.
-            new NotImplementedException("Can't create a line directly");
-            return null;
+            throw new NotImplementedException("Can't create a line directly");
         }
 
         #endregion Overerride with new Behaviours

@@ -107,6 +107,9 @@ namespace Melrivex.Tests
                 var listed = new AssetRepository().FindPOCO(new { AssetGroupId = office.Id }, false).AttachPOCO().Single();
                 Assert.Equal(new[] { "Desk", "Office" }, new[] { listed.Name, listed.AssetGroup.Name });
                 Assert.Equal(DepreciationMethod.PrimeCost, listed.Taxation.DepreciationMethod);
+                // Groups and records are made in memory and saved with their asset, never created empty.
+                Assert.Throws<NotImplementedException>(() => new DepreciationGroupRepository().Create());
+                Assert.Throws<NotImplementedException>(() => new DepreciationRecordRepository().Create());
 
                 plant.BeginEdit();
                 plant.Name = "Plant and Equipment";

@@ -265,6 +265,8 @@ namespace Melrivex.Tests
                 repo.Combine(new[] { LineOf(sortings, "Bank Loan") }, LineOf(sortings, "Cash at Bank"), sortings);
                 var accounts = new AccountsRepository().ReadAll().ToDictionary(a => a.AccountNo);
                 Assert.Equal(accounts["1-1100"].LineId, accounts["2-1000"].LineId);
+                // Lines come only from accounts; none is created empty.
+                Assert.Throws<NotImplementedException>(() => new LineRepository().Create());
             }
         }
 
