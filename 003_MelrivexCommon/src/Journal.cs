@@ -512,7 +512,7 @@ namespace Melrivex.Common
 
         public override bool Create(Journal item, bool keepCon = false, System.Data.IDbTransaction transaction = null)
         {
-            item.OwnedLedgers.ForEach(l => l.DataSetsId = item.DataSetsId);
+            item.OwnedLedgers?.ForEach(l => l.DataSetsId = item.DataSetsId);
 
             if (!item.IsValid())
             {

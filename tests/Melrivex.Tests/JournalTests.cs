@@ -57,6 +57,8 @@ namespace Melrivex.Tests
                 // DeleteJournalCommand: the journals left are renumbered.
                 var second = new Journal(dataset) { JournalNo = "JN2", Memo = "Reversal", OwnedLedgers = new ObservableCollection<EditableLedger>() };
                 new JournalRepository().Save(second);
+                // A journal saved before any line is added has no lines to store.
+                Assert.True(new JournalRepository().Save(new Journal(dataset) { JournalNo = "JN3", Memo = "Accrual to follow" }));
                 new JournalRepository().Delete(stored);
                 Assert.Equal(1, new JournalRepository().Find(new { DataSetsId = dataset.Id }).Single(j => j.JournalNo == "JN2").SortOrder);
             }
