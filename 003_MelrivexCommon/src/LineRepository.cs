@@ -148,7 +148,7 @@ namespace Melrivex.Common
                             Accounts existingAccount = accounts.Where(a => a.AccountNo != null && a.AccountNo.ToLower() == account.AccountNo.ToLower() && a.AccountName != null && a.AccountName.ToLower() == account.AccountName.ToLower() && !a.LineId.IsNullOrZero()).FirstOrDefault();
                             if (existingAccount != null)
                             {
-                                lineStore = (existingAccount.LineId == null) ? null : lineMasterList.FirstOrDefault(l => l.Id == existingAccount.LineId.Value);
+                                lineStore = lineMasterList.FirstOrDefault(l => l.Id == existingAccount.LineId.Value);
                             }
                             else
                             {
